@@ -1,0 +1,9 @@
+namespace ObtaNo.IO
+{
+    internal class RegistryService
+    {
+        public RegistryService()
+        {
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Reflection;
+using ObtaNo.Util.Logging;
+
+namespace ObtaNo.IO
+{
+    public class Responder
+    {
+        private static ILogger log = LoggerFactory.GetLogger("Responder");
+
+        private object target;
+        private string resultMethod;
+
+        public Responder(object target, string resultMethod)
+        {
+            this.target = target;
+            this.resultMethod = resultMethod;
+        }
+
+        protected static bool isBMConnectionMethod(string method)
+        {
+            switch (method)
+            {
+                case "onKillEvent":
+                case "RequestData":
+                case "RequestXML":
+                case "bmPause":
+                case "GetPortalId":
+                case "setCapabilities":
+                case "onControlSchemeParsed":
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        public object Invoke(BMInvoke invocation)
+        {
+            try
+            {
+                if (isBMConnectionMethod(invocation.Method))
+                {
+                    target = BMConnection.getInstance();
+                }
+                return target.GetType().InvokeMember(resultMethod, BindingFlags.InvokeMethod, null, target, invocation.Params);
+            }
+            catch (Exception e)
+            {
+                log.Error("Exception invoking method: " + e);
+            }
+            return null;
+        }
+    }
+}
