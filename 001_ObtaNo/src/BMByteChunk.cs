@@ -36,7 +36,20 @@ public class BMByteChunk : BMExternalisable {
         output.WriteBytes(bytes); 
     }
     public void ReadExternal(BMStream input) {
+        setId = input.ReadUTF();
+        startByte = input.ReadInt();
+        chunkSize = input.ReadInt();
+        totalSize = input.ReadInt();
+        bytes = new byte[chunkSize];
+        for (int i = 0; i < chunkSize; i++) {
+            bytes[i] = (byte)input.ReadUnsignedByte();
         }
+    }
+
+	public string SetId { get { return setId; } }
+	public int StartByte { get { return startByte; } }
+	public int TotalSize { get { return totalSize; } }
+	public byte[] Bytes { get { return bytes; } }
 	
 	public override string ToString() {
 		return "ByteChunk: " + setId + " " + startByte + " " + chunkSize + " " + totalSize;

@@ -328,10 +328,10 @@ public class BMConnection : MonoBehaviour
 
             SocketException socketException = bmse.exception;
 
-            // A socket error while the first controller is connected is ignored; error 10048 with
-            // no live controller marks the connection as already bound.
+            // A socket error while the first controller is connected is ignored; an address already
+            // in use with no live controller marks the connection as already bound.
             if (ControllerDevice != null && ControllerDevice.GetConnectionState() == ConnectionState.CONNECTED) { }
-            else if (socketException.ErrorCode == 10048)
+            else if (socketException.SocketErrorCode == SocketError.AddressAlreadyInUse)
             {
                 ReleaseControllingDevices();                
 
@@ -571,6 +571,14 @@ public class BMConnection : MonoBehaviour
         Invoke("startupConnection", 5);
     }
 
+    // Rebuilds the connection Reconnect dropped; the host device sends through the new one.
+    private void startupConnection()
+    {
+        Setup();
+
+        if (unityDevice != null) { connection.ConnectDevice(unityDevice); }
+    }
+
     public void DisconnectDevice(BMDevice device)
     {
         connection.KillDevice(device);
@@ -591,6 +599,13 @@ public class BMConnection : MonoBehaviour
             
             ControllerDevices.Clear();
         }
+    }
+
+    // The released controller's link is closed and it leaves the store, so the registry can offer
+    // it again.
+    private void resetDevice()
+    {
+        if (connection != null) { connection.KillDevice(deviceToReset); }
     }
     
     public void ConnectDevice(BMDevice device)
@@ -768,6 +783,18 @@ public class BMConnection : MonoBehaviour
         if (MessageHandler != null && deviceToSendXMLTo != null)
         {
             (deviceToSendXMLTo as TouchDevice).MessageHandler.Client = MessageHandler;
+        }
+    }
+
+    // A device that lost its layout asks for it again: the copy kept for it is resent as it is now.
+    public void RequestData(string DeviceId)
+    {
+        BMDevice device = DeviceStore.GetInstance().GetDevice(DeviceId);
+
+        if (device != null && BMControlScheme.Instance.HasLayoutForDevice(device))
+        {
+            ByteChannel byteChannel = unityDevice.GetChannel(5) as ByteChannel;
+            byteChannel.SendBytes(device, "testXML", BMControlScheme.Instance.GetXmlForDevice(device), 64000);
         }
     }
 

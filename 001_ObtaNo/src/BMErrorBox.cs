@@ -129,5 +129,11 @@ public class BMErrorBox : MonoBehaviour
 		
 		alpha = amt;
 	}
+	protected void OnCompleteAlpha(){
+
+		// A box faded out to nothing is gone.
+		if(alpha == 0)
+			Destroy(gameObject);
+	}
     
 }

@@ -122,4 +122,10 @@ public class BMInfoBox : MonoBehaviour
     {
         alpha = amt;
     }
+
+    protected void OnCompleteAlpha()
+    {
+        // A box faded out to nothing is gone.
+        if (alpha == 0) Destroy(gameObject);
+    }
 }

@@ -962,7 +962,7 @@ public class WorldSpawnManager : MonoBehaviour {
 		Powerup pwrUp = info.Prefab.GetComponent<Powerup>();
 		
 		// ensure we don't have a rotation speed boost spawning without a rotation
-		if(pwrUp != null && pwrUp.mType == PowerupType.PT_RotationBoostBonus && GameState.Instance().GetRotationPct() < 0.15f)
+		if(pwrUp != null && pwrUp.mType == Powerup.PowerupType.PT_RotationBoostBonus && GameState.Instance().GetRotationPct() < 0.15f)
 			return false;
 		
 		// ensure item is unlocked for powerup type

@@ -54,6 +54,7 @@ namespace ObtaNo.Devices
 		{
             this.address = address;
             CreateMessageChannel(address);
+            channelsCreated = true;
 		}
 
         public NetChannel GetChannel(int id)
@@ -134,6 +135,7 @@ namespace ObtaNo.Devices
 		}
 		
 		public void SocketConnected(BMSocket socket, bool connected) {
+			OnSocketConnected(socket, connected);
 		}
 		
 		public virtual void OnSocketConnected(BMSocket socket, bool connected) {

@@ -1,5 +1,4 @@
 using ObtaNo.Util;
-using ObtaNo.Util.Events;
 using ObtaNo.Util.Logging;
 
 namespace ObtaNo.Devices

@@ -21,8 +21,7 @@ namespace ObtaNo.Devices
 		{
 			logger = LoggerFactory.GetLogger("Native");
 
-			// Native devices report themselves as Palm.
-			deviceType = DeviceType.Palm;
+			deviceType = DeviceType.Native;
 		}
 	}
 }

@@ -92,7 +92,9 @@ namespace ObtaNo.IO
 
         public int ReadUnsignedByte()
         {
-            return 0;
+            int value = buffer[pointer];
+            pointer++;
+            return value;
         }
 
         public uint ReadUnsignedInt()
@@ -104,7 +106,9 @@ namespace ObtaNo.IO
 
         public int ReadUnsignedShort()
         {
-            return 0;
+            int value = (ushort)bitConverter.ToInt16(buffer, pointer);
+            pointer += 2;
+            return value;
         }
 
         public string ReadUTF()
@@ -197,10 +201,14 @@ namespace ObtaNo.IO
 
         public void WriteBytes(byte[] bytes, int offset)
         {
+            WriteBytes(bytes, offset, bytes.Length - offset);
         }
 
         public void WriteBytes(byte[] bytes, int offset, int length)
         {
+            byte[] part = new byte[length];
+            Array.Copy(bytes, offset, part, 0, length);
+            Write(part);
         }
 
         public void WriteDouble(double Value)
@@ -220,6 +228,7 @@ namespace ObtaNo.IO
 
         public void WriteMultiByte(string Value, string Encoding)
         {
+            Write(System.Text.Encoding.GetEncoding(Encoding).GetBytes(Value));
         }
 
         public void WriteUnsignedInt(uint Value)
@@ -236,6 +245,7 @@ namespace ObtaNo.IO
 
         public void WriteUTFBytes(string Value)
         {
+            Write(stringEncoder.GetBytes(Value));
         }
 
         public void WriteObject(object Value)

@@ -100,6 +100,10 @@ namespace ObtaNo.IO
 
         public void WaitForData()
         {
+            foreach (BMSocket socket in sockets.Values)
+            {
+                socket.WaitForData();
+            }
         }
 
         public void BeginWaitingForData()

@@ -15,9 +15,15 @@ namespace ObtaNo.IO
     {
         #region BMInternalMessenger
         private static ILogger log = LoggerFactory.GetLogger("BMNetChannel");
-        public static BMMessengerService ums = null;
+        public static BMMessengerService ums;
         public event BMInternalMessageEvent BMInternalMessage;
         #endregion
+
+        // Made with the first channel, on the frame thread, before any socket thread reads a packet.
+        static NetChannel()
+        {
+            ums = BMMessengerService.getInstance();
+        }
 
         /// <summary>
         /// the (assumed) single instance of NetInterface
@@ -178,11 +184,13 @@ namespace ObtaNo.IO
             }
         }
         /// <summary>
-        /// Read a packet... currently does nothing
+        /// Read the header WriteHeader puts on a packet (channel, then sequence) and keep its sequence
         /// </summary>
         /// <param name="stream"></param>
         protected void ReadHeader(BMStream stream)
         {
+            stream.ReadInt();
+            remoteSequence = stream.ReadInt();
         }
 
         /**

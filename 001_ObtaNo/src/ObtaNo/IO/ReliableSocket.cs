@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using ObtaNo.Util.Logging;
@@ -33,13 +34,14 @@ namespace ObtaNo.IO
         protected override void Init()
         {
             base.Init();
-            base.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.DontLinger, 1);
-            base.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Debug, 1);
+            base.LingerState = new LingerOption(false, 0);
             StartQueueReaders();
         }
 
         public override void BindSocket(BMAddress address)
         {
+            base.Bind(new IPEndPoint(IPAddress.Any, address.reliablePort));
+            base.Listen(1);
         }
 
         public void ConnectSocket(string host, BMAddress address)
@@ -99,12 +101,13 @@ namespace ObtaNo.IO
         protected override void SocketConnected(bool connected)
         {
             Handshake handshake = new Handshake(GetRequiredVersion());
-            base.SendTo(handshake.WriteHandshake().Buffer, remoteAddress.ReliableEndPoint);
+            stream.Socket.Send(handshake.WriteHandshake().Buffer);
             base.SocketConnected(connected);
         }
 
         public override void BeginWaitingForData()
         {
+            if (!connected) base.BeginAccept(new AsyncCallback(AcceptConnection), null);
         }
 
         protected void AcceptConnection(IAsyncResult Asyn)
@@ -112,7 +115,7 @@ namespace ObtaNo.IO
             log.Debug("Trying to accept Connection");
             try
             {
-                base.EndConnect(Asyn);
+                stream = new NetworkStream(base.EndAccept(Asyn), true);
                 SetConnected(true);
                 Thread readThread = new Thread(new ThreadStart(WaitForData));
                 readThread.IsBackground = true;
@@ -138,7 +141,7 @@ namespace ObtaNo.IO
                 }
                 else
                 {
-                    base.SendTo(packet.ToStream().Trim().Buffer, address.ReliableEndPoint);
+                    stream.Socket.Send(packet.ToStream().Trim().Buffer);
                 }
             }
             catch (SocketException e)

@@ -1,0 +1,8 @@
+public enum HUDInputDirection
+{
+	invalid,
+	up,
+	down,
+	left,
+	right,
+}

@@ -1,0 +1,5 @@
+public enum MoveObjectType
+{
+	Interpolate,
+	Accelerate,
+}

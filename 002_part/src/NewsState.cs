@@ -1,0 +1,6 @@
+public enum NewsState
+{
+	Waiting = 0,
+	Retreived,
+	Failed,
+}

@@ -1,0 +1,5 @@
+public enum OffsetSpace
+{
+	World,
+	Local,
+}

@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Threading;
+using ObtaNo;
+using ObtaNo.Devices;
+using ObtaNo.IO;
+using ObtaNo.Util;
+using UnityEngine;
+using Xunit;
+
+public class ObtaNoWireTests
+{
+    private class Listener : ISocketListener
+    {
+        public ConcurrentQueue<Packet> Packets = new ConcurrentQueue<Packet>();
+        public volatile bool Connected;
+
+        public void ProcessPacket(Packet packet) { Packets.Enqueue(packet); }
+        public void SocketConnected(BMSocket socket, bool connected) { Connected |= connected; }
+        public void SocketFailed(BMSocketException e) { }
+    }
+
+    private static Packet NewPacket(int channel, object message)
+    {
+        Packet packet = new Packet();
+        packet.Channel = channel;
+        packet.Sequence = 5;
+        packet.TimeStamp = 123.5;
+        packet.DeviceType = DeviceType.iPhone;
+        packet.DeviceId = "phone1";
+        packet.DeviceName = "Phone";
+        packet.Message = message;
+        return packet;
+    }
+
+    private static Packet RoundTrip(Packet packet)
+    {
+        Packet back = (Packet)new BMStream(packet.ToStream().Buffer).ReadObject();
+        Assert.Equal(packet.Channel, back.Channel);
+        Assert.Equal(5, back.Sequence);
+        Assert.Equal(123.5, back.TimeStamp);
+        Assert.Equal(DeviceType.iPhone, back.DeviceType);
+        Assert.Equal("phone1", back.DeviceId);
+        Assert.Equal("Phone", back.DeviceName);
+        return back;
+    }
+
+    private static bool WaitFor(Func<bool> condition)
+    {
+        DateTime end = DateTime.Now.AddSeconds(5);
+        while (!condition() && DateTime.Now < end) { Thread.Sleep(10); }
+        return condition();
+    }
+
+    [Fact]
+    public void PacketsWithInvokeTouchesAndTiltComeBackEqual()
+    {
+        BMInvoke invoke = (BMInvoke)RoundTrip(NewPacket(3, new BMInvoke(-1, "SetControlMode", new object[] { 2, "menu" }))).Message;
+        Assert.Equal(-1, invoke.ID);
+        Assert.Equal("SetControlMode", invoke.Method);
+        Assert.Equal(new object[] { 2, "menu" }, invoke.Params);
+
+        TouchState touch = new TouchState();
+        touch.ScreenWidth = 320;
+        touch.ScreenHeight = 480;
+        touch.position = new Point { x = 160.5f, y = 240f };
+        touch.phase = TouchPhase.Moved;
+        touch.touchID = 7;
+        BMStream touches = new BMStream();
+        touches.WriteInt(1);
+        touch.WriteExternal(touches);
+        TouchSet set = new TouchSet();
+        set.ReadExternal(new BMStream(touches.Buffer));
+
+        TouchState backTouch = ((TouchSet)RoundTrip(NewPacket(2, set)).Message).Touches[0];
+        Assert.Equal(160.5f, backTouch.position.x);
+        Assert.Equal(240f, backTouch.position.y);
+        Assert.Equal(320, backTouch.ScreenWidth);
+        Assert.Equal(480, backTouch.ScreenHeight);
+        Assert.Equal(TouchPhase.Moved, backTouch.phase);
+        Assert.Equal(7, backTouch.touchID);
+        Assert.Equal(0.5f, backTouch.NormalisedPosition.y);
+
+        AccelerationState tilt = new AccelerationState { x = 0.25, y = -0.5, z = 1.0 };
+        AccelerationState backTilt = (AccelerationState)RoundTrip(NewPacket(1, tilt)).Message;
+        Assert.Equal(new[] { 0.25, -0.5, 1.0 }, new[] { backTilt.x, backTilt.y, backTilt.z });
+    }
+
+    [Fact]
+    public void ReliableSocketsExchangeHandshakeAndPackets()
+    {
+        ReliableSocket host = new ReliableSocket();
+        ReliableSocket phone = new ReliableSocket();
+        try
+        {
+            Listener hostListener = new Listener();
+            Listener phoneListener = new Listener();
+            host.AddListener(hostListener);
+            phone.AddListener(phoneListener);
+            host.socketVersion = phone.socketVersion = new Version(0, 9, 0);
+            host.BindSocket(new BMAddress(IPAddress.Loopback, 0, 0));
+            host.BeginWaitingForData();
+            BMAddress hostAddress = new BMAddress(IPAddress.Loopback, 0, ((IPEndPoint)host.LocalEndPoint).Port);
+
+            phone.ConnectSocket(hostAddress);
+            phone.Send(NewPacket(3, new BMInvoke(-1, "RequestXML", new object[] { 320, 480, "phone1" })), hostAddress);
+
+            Assert.True(WaitFor(() => hostListener.Packets.Count == 1));
+            Packet received;
+            hostListener.Packets.TryPeek(out received);
+            Assert.Equal("RequestXML", ((BMInvoke)received.Message).Method);
+
+            host.Send(NewPacket(3, new BMInvoke(-1, "vibrate")), hostAddress);
+            Assert.True(WaitFor(() => phoneListener.Packets.Count == 1));
+        }
+        finally
+        {
+            phone.Dispose();
+            host.Dispose();
+        }
+    }
+
+    [Fact]
+    public void PeerOlderThanRequiredVersionIsDropped()
+    {
+        ReliableSocket host = new ReliableSocket();
+        ReliableSocket phone = new ReliableSocket();
+        try
+        {
+            Listener hostListener = new Listener();
+            host.AddListener(hostListener);
+            host.socketVersion = new Version(1, 5, 0);
+            host.BindSocket(new BMAddress(IPAddress.Loopback, 0, 0));
+            host.BeginWaitingForData();
+            BMAddress hostAddress = new BMAddress(IPAddress.Loopback, 0, ((IPEndPoint)host.LocalEndPoint).Port);
+
+            phone.ConnectSocket(hostAddress);
+            phone.Send(NewPacket(3, new BMInvoke(-1, "RequestXML", new object[] { 320, 480, "phone1" })), hostAddress);
+
+            Assert.True(WaitFor(() => hostListener.Connected && !host.GetConnected()));
+            Thread.Sleep(100);
+            Assert.True(hostListener.Packets.IsEmpty);
+        }
+        finally
+        {
+            phone.Dispose();
+            host.Dispose();
+        }
+    }
+}
