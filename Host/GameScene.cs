@@ -49,28 +49,40 @@ public static class GameScene
 
 		BuildObtaNo();
 
-		GameObject libraryObj = new GameObject("GameEventAssetLibrary");
-		GameEventAssetLibrary library = libraryObj.AddComponent<GameEventAssetLibrary>();
-		GameObject unitSphere = Prefab("UnitSphere");
-		unitSphere.AddComponent<MeshRenderer>().material = Mat("UnitSphere", Color.white);
-		library.mSpawnables = new SpawnableRef[] { new SpawnableRef() { id = "UnitSphere", prefab = unitSphere } };
-		library.mAudioClips = new AudioRef[0];
-
-		GameObject gameStateObj = new GameObject("GameState");
-		GameState gameState = gameStateObj.AddComponent<GameState>();
+		GameState gameState = BuildGameState();
 		gameState.mPlayerStartPoint = startPoint.transform;
 		gameState.mMinSunAngle = 60f;
 		gameState.mMaxSunAngle = 90f;
 		gameState.mAudio_GameOver = Clip("mAudio_GameOver", 30f);
 		gameState.mSpawnManagerPrefab = SpawnManagerPrefab();
-		gameState.mAssetLibrary = library;
 	}
 
+	// The editor edits with the scene open but not playing: GameState (disabled, so none of it runs)
+	// is there for the editor's lookups in GameState.Instance().mAssetLibrary.
 	public static void BuildEventEditor()
 	{
+		BuildGameState().enabled = false;
+
+		// CreateInstance runs the editor's OnEnable
 		GameEventEditor editor = ScriptableObject.CreateInstance<GameEventEditor>();
 		GameObject host = new GameObject("GameEventEditorHost");
 		host.AddComponent<GameEventEditorHost>().editor = editor;
+	}
+
+	// the GameState object and the event asset library it refers to
+	static GameState BuildGameState()
+	{
+		GameObject libraryObj = new GameObject("GameEventAssetLibrary");
+		GameEventAssetLibrary library = libraryObj.AddComponent<GameEventAssetLibrary>();
+		// GE_Shockwave's debug sphere
+		GameObject unitSphere = Prefab("UnitSphere");
+		unitSphere.AddComponent<MeshRenderer>().material = Mat("UnitSphere", Color.white);
+		library.mSpawnables = new SpawnableRef[] { new SpawnableRef() { id = "UnitSphere", prefab = unitSphere } };
+		library.mAudioClips = new AudioRef[0];
+
+		GameState gameState = new GameObject("GameState").AddComponent<GameState>();
+		gameState.mAssetLibrary = library;
+		return gameState;
 	}
 
 	// built inactive and then activated, so that its components wake with their fields set, as in a loaded scene
@@ -241,7 +253,7 @@ public static class GameScene
 			unlock.mItemTexture = Tex("Unlock_" + unlock.mItem);
 		}
 		StoryMessages story = obj.AddComponent<StoryMessages>();
-		story.BuiltInMessages = new string[] { "story_0", "story_1", "story_2" };
+		story.BuiltInMessages = new string[] { "story_0", "story_1", "story_2", "story_3", "story_4" };
 
 		GameObject shipPivot = Child(obj, "ShipPivot", Vector3.zero, Vector3.one);
 		GameObject shipMesh = Child(shipPivot, "ShipMesh", Vector3.zero, Vector3.one);

@@ -62,7 +62,7 @@ public class ObtaNoGame : IDisposable
 			EngineHost.RunFrame();
 			Thread.Sleep(5);
 		}
-		Assert.True(condition(), "condition not met in time");
+		Assert.True(condition(), "not met in time; last log lines:\n" + string.Join("\n", Log.Reverse().Take(15).Reverse()));
 	}
 
 	public TouchDevice Listed(Phone phone)
@@ -127,6 +127,8 @@ public class ObtaNoConnectionTests : IClassFixture<ObtaNoGame>
 	[Fact]
 	public void OfferedPhoneIsConnectedListedAndAnnounced()
 	{
+		// At most 8 notices are on screen at once: the earlier tests' ones go first.
+		game.Until(() => UnityEngine.Object.FindObjectsOfType(typeof(BMPopupNotification)).Length == 0);
 		StringWriter output = new StringWriter();
 		Phone phone = game.Connect(9211, output);
 		try

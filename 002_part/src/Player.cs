@@ -913,6 +913,12 @@ public class Player : MonoBehaviour
 			{
 				mStatsTemplate.ForceLevelUp(Stats());
 			}
+
+			// world editor: in, and out to the main menu (which saves the world)
+			if (Input.GetKeyDown(KeyCode.E))
+			{
+				if (state == CurrentGameState.GS_EditMode) gs.NotifyPlayerMainMenu(); else gs.NotifyPlayerEditMode();
+			}
 		}
 		
 		// clean up pending actions

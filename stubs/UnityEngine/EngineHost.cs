@@ -41,7 +41,7 @@ namespace UnityEngine
 		public static string PlayerPrefsPath { get { return prefsPath; } set { prefsPath = value; PlayerPrefs.Load(); } }
 
 		public static void RegisterScene(Action build) { sceneBuilder = build; }
-		public static void LoadScene() { focusSent = false; sceneBuilder?.Invoke(); }
+		public static void LoadScene() { sceneBuilder?.Invoke(); }
 
 		// ---- input and GUI, as the start sets them ----
 		public static void PressKey(KeyCode k) { Input.Press(Input.keysPressed, k); }
@@ -68,9 +68,10 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (GameObject go in objects.ToArray()) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
-			objects.Clear(); behaviours.Clear(); coroutines.Clear(); destroyQueue.Clear(); invokes.Clear();
-			guiDepths.Clear(); started.Clear();
+			// Objects made HideAndDontSave (engine-side singletons) outlive a reset, as they outlive level loads.
+			foreach (GameObject go in objects.ToArray()) { if (go.hideFlags == HideFlags.HideAndDontSave) continue; go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
+			objects.RemoveAll(go => go.destroyed); behaviours.RemoveAll(c => c.destroyed); coroutines.Clear(); destroyQueue.Clear(); invokes.Clear();
+			guiDepths.Clear(); started.RemoveWhere(c => c.destroyed);
 			pendingLevel = -1; quitSent = false; focusSent = false;
 			frameCount = 0; time = 0; unscaledTime = 0; fixedAccumulator = 0;
 			Time.timeScale = 1f; Time.fixedDeltaTime = 1f / 60f;
@@ -251,7 +252,10 @@ namespace UnityEngine
 				foreach (Component c in go.components)
 					if (!c.destroyed && type.IsInstanceOfType(c)) found.Add(c);
 			}
-			return found.ToArray();
+			// an array of the type asked for, as Unity's is (callers cast it)
+			Object[] result = typeof(Object).IsAssignableFrom(type) ? (Object[])Array.CreateInstance(type, found.Count) : new Object[found.Count];
+			found.CopyTo(result);
+			return result;
 		}
 
 		internal static void KeepOnLoad(Object target)

@@ -112,7 +112,7 @@ namespace UnityEngine
 			set { this = Euler(value); }
 		}
 
-		static float Wrap360(float a) { a %= 360f; if (a < 0) a += 360f; return a; }
+		static float Wrap360(float a) { a %= 360f; if (a < 0) a += 360f; return a == 0f ? 0f : a; }
 
 		public static Quaternion AngleAxis(float angle, Vector3 axis)
 		{

@@ -200,7 +200,6 @@ namespace UnityEngine
 	{
 		Color[] pixels;
 		TextureFormat format;
-		byte[] loaded;
 
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
 		{
@@ -217,7 +216,7 @@ namespace UnityEngine
 				width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
 				height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
 			}
-			return new Texture2D(width, height, TextureFormat.RGBA32, false) { loaded = data };
+			return new Texture2D(width, height, TextureFormat.RGBA32, false);
 		}
 
 		public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = color; }

@@ -194,6 +194,9 @@ namespace UnityEngine
 			}
 		}
 
-		public static string EscapeURL(string s) { return System.Web.HttpUtility.UrlEncode(s, Encoding.UTF8); }
+		public static string EscapeURL(string s)
+		{
+			return System.Text.RegularExpressions.Regex.Replace(System.Web.HttpUtility.UrlEncode(s, Encoding.UTF8), "%[0-9a-f]{2}", m => m.Value.ToUpperInvariant());
+		}
 	}
 }
