@@ -27,11 +27,14 @@ public static class GameScene
 		GameObject sunsetGlow = Child(horizonRoot, "SunsetGlow", new Vector3(-10f, 300f, 0f), new Vector3(1f, 600f, 20000f));
 		sunsetGlow.AddComponent<MeshRenderer>().material = Mat("SunsetGlow", Color.white);
 
+		// the project's physics setting: a jump (Player.mPowerupJumpImpulse 100) lasts two seconds
+		Physics.gravity = new Vector3(0f, -100f, 0f);
+
 		// the ground the craft rests on before any chunk is spawned (it stops short of the world
-		// editor's grid at x = -10000)
+		// editor's grid at x = -10000); deep, so that a landing craft is pushed back up
 		GameObject ground = new GameObject("Ground");
-		ground.transform.position = new Vector3(498000f, -0.5f, 0f);
-		ground.transform.localScale = new Vector3(1000000f, 1f, 1000000f);
+		ground.transform.position = new Vector3(498000f, -500f, 0f);
+		ground.transform.localScale = new Vector3(1000000f, 1000f, 1000000f);
 		ground.AddComponent<Collider>();
 
 		// main camera
@@ -171,14 +174,15 @@ public static class GameScene
 				BuildingPrefabInfo info = new BuildingPrefabInfo();
 				info.Prefab = Building("Building" + c + "_" + s, new Vector3(widths[c], heights[c] * (1f + 0.25f * s), widths[c]));
 				info.mSpacesToOccupy = Footprint(widths[c]);
-				info.mAllowedRotations = new int[] { 0, 90, 180, 270 };
+				// the spawner turns buildings about z: half turns keep a box's extent
+				info.mAllowedRotations = new int[] { 0, 180 };
 				collection.BuildingStyles[s] = info;
 			}
 			manager.BuildingClasses[c] = collection;
 		}
 
 		GameObject groundChunk = Prefab("GroundChunk");
-		GameObject groundPlane = Child(groundChunk, "GroundPlane", new Vector3(GridSize / 2f, -0.5f, GridSize / 2f), new Vector3(GridSize, 1f, GridSize));
+		GameObject groundPlane = Child(groundChunk, "GroundPlane", new Vector3(GridSize / 2f, -500f, GridSize / 2f), new Vector3(GridSize, 1000f, GridSize));
 		groundPlane.AddComponent<Collider>();
 		groundPlane.AddComponent<MeshRenderer>().material = Mat("Ground", Color.gray);
 		manager.mGroundPrefab = groundChunk;
@@ -288,6 +292,11 @@ public static class GameScene
 		player.Sound_ScrapeBuilding = Clip("Sound_ScrapeBuilding");
 		player.Sound_Crashed = Clip("Sound_Crashed");
 		player.Sound_Jumped = Clip("Sound_Jumped");
+		player.mParticlePrefab = Prefab("ScrapeParticles").AddComponent<ParticleSystem>();
+		player.mDeathFXTemplate = Prefab("DeathFX").AddComponent<ParticleSystem>();
+		GameObject groundBlur = Prefab("GroundBlur");
+		groundBlur.AddComponent<MeshRenderer>().material = Mat("GroundBlur", Color.white);
+		player.mGroundBlurPrefab = groundBlur;
 		player.SkyMessageTemplate = SkyMessage("SkyMessageTemplate");
 		player.SkyMessageTemplate_Intro = SkyMessage("SkyMessageTemplate_Intro");
 		player.StoryMsgs = story;
@@ -305,12 +314,8 @@ public static class GameScene
 		hud.mHUDGuiSKin = HUDSkin();
 		hud.mPowerupContainerTex = Tex("mPowerupContainerTex");
 		hud.mJumpPowerupTex = Tex("mJumpPowerupTex");
-		hud.mObjectivesBG = Tex("mObjectivesBG");
-		hud.mAbilitiesBG = Tex("mAbilitiesBG");
-		hud.mAbilityIconPlaceholder = Tex("mAbilityIconPlaceholder");
 		hud.mLeftArrow = Tex("mLeftArrow");
 		hud.mPauseTex = Tex("mPauseTex");
-		hud.mQuitTex = Tex("mQuitTex");
 		hud.mHelpScreenTex = Tex("mHelpScreenTex");
 		hud.mAbilityLockedIcon = Tex("mAbilityLockedIcon");
 		hud.mAbilitySelectedTex = Tex("mAbilitySelectedTex");
@@ -336,9 +341,7 @@ public static class GameScene
 		music.IntroTrack = Clip("IntroTrack", 30f);
 		music.PostStageTrack = Clip("PostStageTrack", 3f);
 		music.PreRoundTrack = Clip("PreRoundTrack", 8f);
-		music.NoteSequenceLength = 16;
 		music.ChunkSubdivisions = 16;
-		music.RandomNoteFrequency = 4;
 		music.allStageMelodyInfo = new StageMelodyInfo[] {
 			new StageMelodyInfo() { mMusicTrack = Clip("StageMelody0", 30f) },
 			new StageMelodyInfo() { mMusicTrack = Clip("StageMelody1", 30f) },

@@ -37,6 +37,8 @@ static class Program
 					case "releasebutton": EngineHost.HoldButton(rest, false); break;
 					case "click": EngineHost.Click(rest); frames = 1; break;
 					case "type": EngineHost.Type(rest); break;
+					case "typeat": EngineHost.Type(rest.Substring(words[1].Length).Trim(), int.Parse(words[1])); break;
+					case "slider": EngineHost.Slide(int.Parse(words[1]), float.Parse(words[2], CultureInfo.InvariantCulture)); break;
 					case "mouse": EngineHost.SetMouse(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture)); break;
 					case "mousedown": EngineHost.PressMouse(int.Parse(words[1])); break;
 					default:

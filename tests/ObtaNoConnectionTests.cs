@@ -13,9 +13,12 @@ using ObtaNo.IO;
 using UnityEngine;
 using Xunit;
 
+// The engine stand-in and BMConnection are one per process: no two test classes may drive frames at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
-/// The ObtaNo object as the game's scene holds it, registered with the registry stand-in; built once,
-/// since BMConnection is one per process.
+/// The ObtaNo object as the game's scene holds it, registered with the registry stand-in; built once for
+/// the "obtano" collection, since BMConnection is one per process. The game quits at the end.
 /// </summary>
 public class ObtaNoGame : IDisposable
 {
@@ -89,15 +92,17 @@ public class ObtaNoGame : IDisposable
 
 	public void Dispose()
 	{
+		Application.Quit();
+		EngineHost.RunFrame();
 		Registry.Stop();
 	}
 }
 
-[CollectionDefinition("net")]
-public class NetCollection { }
+[CollectionDefinition("obtano")]
+public class ObtaNoCollection : ICollectionFixture<ObtaNoGame> { }
 
-[Collection("net")]
-public class ObtaNoConnectionTests : IClassFixture<ObtaNoGame>
+[Collection("obtano")]
+public class ObtaNoConnectionTests
 {
 	readonly ObtaNoGame game;
 
@@ -137,6 +142,8 @@ public class ObtaNoConnectionTests : IClassFixture<ObtaNoGame>
 			Assert.Contains("buttons Left=onSteerLeft Right=onSteerRight Action=onAction", output.ToString());
 			game.Until(() => EngineHost.LastGUI.Any(line => line.Contains("Phone9211 has connected")));
 			Assert.False(DeviceManager.GetInstance().LocalDevice.GetVisible());
+			phone.Type("RequestData " + phone.Id);
+			game.Until(() => output.ToString().Split("layout testXML buttons").Length == 3);
 		}
 		finally { game.Leave(phone); }
 	}

@@ -85,11 +85,11 @@ public class GE_Spawn : GameEventBase
 		}
 	}
 	
-	[System.Runtime.Serialization.OnDeserializing]
+	[System.Runtime.Serialization.OnDeserialized]
 	void OnDeserialize(System.Runtime.Serialization.StreamingContext sc)
 	{
-		// An absent attribute can leave the name null; normalizing it keeps the String.Empty
-		// checks working.
+		// Runs after the fields are read: a name saved as null is normalized, which keeps the
+		// String.Empty checks working.
 		if(spawnedObjectName == null)
 		{
 			spawnedObjectName = String.Empty;

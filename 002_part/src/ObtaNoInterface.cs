@@ -197,9 +197,9 @@ public class ObtaNoInterface : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Polls until a controller appears, then sets the button mode once. Later game-state
-        // changes need an explicit UpdateControlMode call.
-        if (device == null)
+        // Polls until a controller's layout has been made, then sets the button mode once. Later
+        // game-state changes need an explicit UpdateControlMode call.
+        if (device == null && layoutCreated)
         {
             device = BMConnection.ControllerDevice;
             if (device != null)

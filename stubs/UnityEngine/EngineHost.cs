@@ -53,7 +53,8 @@ namespace UnityEngine
 		public static void PressMouse(int button) { Input.Press(Input.mousePressed, button); }
 		public static void HoldMouse(int button, bool held) { Input.Hold(Input.mouseHeld, Input.mousePressed, button, held); }
 		public static void Click(string textOrTextureName) { GUI.pendingClick = textOrTextureName; }
-		public static void Type(string text) { GUI.pendingText = text; }
+		public static void Type(string text, int field = 0) { GUI.pendingText = text; GUI.pendingTextField = field; }
+		public static void Slide(int slider, float value) { GUI.pendingSliderIndex = slider; GUI.pendingSlider = value; }
 
 		public static List<string> TakeLog()
 		{

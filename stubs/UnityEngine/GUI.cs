@@ -104,6 +104,10 @@ namespace UnityEngine
 		public delegate void WindowFunction(int id);
 
 		internal static string pendingClick, pendingText, pendingFrameClick, pendingFrameText;
+		// which text field and slider (in draw order) the start's typing and sliding go to, and the value slid to
+		internal static int pendingTextField, pendingFrameTextField, pendingSliderIndex = -1, pendingFrameSliderIndex = -1;
+		internal static float pendingSlider, pendingFrameSlider;
+		static int textFieldCount, sliderCount;
 		internal static List<string> recorded = new List<string>();
 		static readonly GUISkin defaultSkin = ScriptableObject.CreateInstance<GUISkin>();
 
@@ -117,6 +121,10 @@ namespace UnityEngine
 		{
 			pendingFrameClick = pendingClick; pendingClick = null;
 			pendingFrameText = pendingText; pendingText = null;
+			pendingFrameTextField = pendingTextField; pendingTextField = 0;
+			pendingFrameSliderIndex = pendingSliderIndex; pendingSliderIndex = -1;
+			pendingFrameSlider = pendingSlider;
+			textFieldCount = 0; sliderCount = 0;
 		}
 
 		// the GUI state each script's OnGUI starts with
@@ -142,7 +150,7 @@ namespace UnityEngine
 
 		internal static string Typed(string current)
 		{
-			if (pendingFrameText == null) return current;
+			if (textFieldCount++ != pendingFrameTextField || pendingFrameText == null) return current;
 			string typed = pendingFrameText;
 			pendingFrameText = null;
 			return typed;
@@ -179,7 +187,14 @@ namespace UnityEngine
 		public static void FocusControl(string name) { }
 		public static string TextArea(Rect position, string text) { return Typed(text); }
 		public static string TextField(Rect position, string text) { Record(text); return Typed(text); }
-		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return value; }
+		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return Slid(value, leftValue, rightValue); }
+
+		internal static float Slid(float value, float leftValue, float rightValue)
+		{
+			if (sliderCount++ == pendingFrameSliderIndex) { value = Mathf.Clamp(pendingFrameSlider, Mathf.Min(leftValue, rightValue), Mathf.Max(leftValue, rightValue)); pendingFrameSliderIndex = -1; }
+			recorded.Add("<slider " + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + ">");
+			return value;
+		}
 	}
 
 	public static class GUILayout
@@ -197,7 +212,7 @@ namespace UnityEngine
 		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Clicked(text, null); }
 		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Clicked(text, null); }
 		public static string TextField(string text, params GUILayoutOption[] options) { GUI.Record(text); return GUI.Typed(text); }
-		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
+		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return GUI.Slid(value, leftValue, rightValue); }
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.Clicked(text, null) ? !value : value; }
 		public static void BeginHorizontal(params GUILayoutOption[] options) { }
 		public static void EndHorizontal() { }

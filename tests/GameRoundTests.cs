@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// A round of the game started as Host starts it (GameScene.Build), on its own PlayerPrefs file, with a fixed
+/// random seed and date seed (the same world every day). Pickups and buildings a case needs are put in front of
+/// the craft from the scene's own prefabs; the world's first buildings lie past the pre-round stretch.
+/// </summary>
+[Collection("net")]
+public class GameRoundTests : IDisposable
+{
+	readonly string prefsPath = Path.Combine(Path.GetTempPath(), "GameRoundTests_" + Guid.NewGuid().ToString("N") + ".txt");
+	readonly List<string> log = new List<string>();
+
+	GameState game;
+	Player player;
+
+	public GameRoundTests()
+	{
+		EngineHost.LogWritten += log.Add;
+	}
+
+	public void Dispose()
+	{
+		QuitGame();
+		EngineHost.LogWritten -= log.Add;
+		EngineHost.IsDebugBuild = false;
+		File.Delete(prefsPath);
+	}
+
+	void StartGame(bool debugBuild = false)
+	{
+		EngineHost.Reset();
+		string root = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(root, "Assets", "Resources"))) { root = Path.GetDirectoryName(root.TrimEnd('/')); }
+		EngineHost.ResourcesRoot = Path.Combine(root, "Assets", "Resources");
+		EngineHost.PlayerPrefsPath = prefsPath;
+		EngineHost.IsDebugBuild = debugBuild;
+		UnityEngine.Random.seed = 1;
+		typeof(GameState).GetField("DateCode", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 100);
+		EngineHost.RegisterScene(GameScene.Build);
+		EngineHost.LoadScene();
+		// ObtaNo's connection is one per process and is the ObtaNo tests' to use
+		((ObtaNoAuthenticationModule)UnityEngine.Object.FindObjectOfType(typeof(ObtaNoAuthenticationModule))).appID = "";
+		EngineHost.RunFrames(10);
+		Click("OK");
+		for (int i = 0; i < 300 && !GameState.Instance().bFinishedVersionCheck; i++) { EngineHost.RunFrame(); }
+		EngineHost.RunFrames(10);
+		if (Shows("Update!")) { Click("NO"); }
+		game = GameState.Instance();
+		player = game.mPlayer;
+	}
+
+	void QuitGame()
+	{
+		if (!EngineHost.QuitRequested) { Application.Quit(); }
+		EngineHost.RunFrame();
+		EngineHost.Reset();
+	}
+
+	// a click, then frames for the HUD's 0.1 s input debounce to pass
+	static void Click(string text)
+	{
+		EngineHost.Click(text);
+		EngineHost.RunFrames(10);
+	}
+
+	static bool Shows(string text) { return EngineHost.LastGUI.Contains(text); }
+
+	static void Until(Func<bool> condition, int maxFrames)
+	{
+		for (int i = 0; i < maxFrames && !condition(); i++) { EngineHost.RunFrame(); }
+		Assert.True(condition());
+	}
+
+	// PLAY on the main menu, then frames until the intro sequence has put the camera behind the craft
+	void Play()
+	{
+		if (game.mCurrentState == CurrentGameState.GS_LaunchScreen) { Click("Standard Mode"); }
+		Click(game.mCurrentState == CurrentGameState.GS_GameOver ? "PLAY AGAIN" : "PLAY");
+		Until(() => game.mCurrentState == CurrentGameState.GS_Playing, 60);
+		Until(() => Camera.main.transform.parent == player.mCameraRoot, 240);
+	}
+
+	// the death sequence, then the game over screen until PLAY AGAIN can be clicked
+	void UntilRestartAllowed()
+	{
+		Until(() => Shows("[PLAY AGAIN]") || Shows("[Next]") || Shows("[Got it!]"), 600);
+	}
+
+	GameObject Put(Powerup.PowerupType type, float ahead = 20f)
+	{
+		GameObject prefab = game.SpawnManager().mPowerupPrefabs.Select(info => info.Prefab).First(p => p.GetComponent<Powerup>().mType == type);
+		return (GameObject)UnityEngine.Object.Instantiate(prefab, player.transform.position + new Vector3(ahead, 0f, 0f), Quaternion.identity);
+	}
+
+	void PutBuilding(float ahead = 40f)
+	{
+		GameObject prefab = game.SpawnManager().BuildingClasses[0].BuildingStyles[0].Prefab;
+		UnityEngine.Object.Instantiate(prefab, new Vector3(player.transform.position.x + ahead, 0f, player.transform.position.z), Quaternion.identity);
+	}
+
+	// the camera shake moves the camera away from where its parent holds it, within a few frames
+	static bool CameraShakes()
+	{
+		Vector3 held = Camera.main.transform.localPosition;
+		for (int i = 0; i < 10; i++)
+		{
+			EngineHost.RunFrame();
+			if ((Camera.main.transform.localPosition - held).magnitude > 0.001f) { return true; }
+		}
+		return false;
+	}
+
+	string Music() { AudioSource source = player.MusicGenerator().GetComponent<AudioSource>(); return source.isPlaying ? source.clip.name : null; }
+
+	[Fact]
+	public void PlayRunsTheIntroThenTheCraftFliesSteersJumpsAndTheWorldAndSunMoveOn()
+	{
+		StartGame();
+		float sunStart = game.SpawnManager().sunPivot.transform.eulerAngles.z;
+		Play();
+		float x = player.transform.position.x;
+		EngineHost.RunFrames(30);
+		Assert.True(player.transform.position.x > x + 50f);
+
+		float z = player.transform.position.z;
+		EngineHost.SetAxis("Steering", 1f);
+		EngineHost.RunFrames(30);
+		EngineHost.SetAxis("Steering", 0f);
+		Assert.True(player.transform.position.z < z - 5f);
+
+		Put(Powerup.PowerupType.PT_Jump);
+		EngineHost.RunFrames(12);
+		Assert.Equal(1, player.NumJumpPowerups);
+		EngineHost.PressButton("Action");
+		EngineHost.RunFrames(10);
+		Assert.Equal(0, player.NumJumpPowerups);
+		Assert.True(player.transform.position.y > 5f);
+
+		Until(() => UnityEngine.Object.FindObjectsOfType(typeof(Powerup)).Cast<Powerup>().Any(p => p.transform.position.x > player.transform.position.x + 500f), 300);
+		Assert.Contains(GameObject.FindGameObjectsWithTag("buildings"), b => b.renderer.enabled && b.transform.position.x > player.transform.position.x);
+		Assert.True(game.SpawnManager().sunPivot.transform.eulerAngles.z > sunStart + 5f);
+	}
+}

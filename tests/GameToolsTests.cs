@@ -1,0 +1,176 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The game's tools as Host starts them: the world editor (debug key E), the event collections and the game
+/// event editor (GameScene.BuildEventEditor). The tools write ./Assets/Resources/..., so each test runs in a
+/// temporary folder holding a copy of Assets/Resources.
+/// </summary>
+[Collection("net")]
+public class GameToolsTests : IDisposable
+{
+	readonly string startDirectory = Directory.GetCurrentDirectory();
+	readonly string folder = Path.Combine(Path.GetTempPath(), "GameToolsTests_" + Guid.NewGuid().ToString("N"));
+
+	public GameToolsTests()
+	{
+		string root = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(root, "Assets", "Resources"))) { root = Path.GetDirectoryName(root.TrimEnd('/')); }
+		foreach (string file in Directory.GetFiles(Path.Combine(root, "Assets", "Resources"), "*", SearchOption.AllDirectories))
+		{
+			string copy = Path.Combine(folder, Path.GetRelativePath(root, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(file, copy);
+		}
+		Directory.SetCurrentDirectory(folder);
+		EngineHost.ResourcesRoot = Path.Combine(folder, "Assets", "Resources");
+		EngineHost.PlayerPrefsPath = Path.Combine(folder, "PlayerPrefs.txt");
+	}
+
+	public void Dispose()
+	{
+		if (!EngineHost.QuitRequested) { Application.Quit(); }
+		EngineHost.RunFrame();
+		EngineHost.Reset();
+		EngineHost.IsDebugBuild = false;
+		Directory.SetCurrentDirectory(startDirectory);
+		Directory.Delete(folder, true);
+	}
+
+	static void Start(Action scene)
+	{
+		EngineHost.Reset();
+		EngineHost.RegisterScene(scene);
+		EngineHost.LoadScene();
+	}
+
+	static void StartGame()
+	{
+		Start(GameScene.Build);
+		// ObtaNo's connection is one per process and is the ObtaNo tests' to use
+		((ObtaNoAuthenticationModule)UnityEngine.Object.FindObjectOfType(typeof(ObtaNoAuthenticationModule))).appID = "";
+		EngineHost.RunFrames(10);
+		EngineHost.Click("OK");
+		EngineHost.RunFrames(10);
+	}
+
+	static void Key(KeyCode key)
+	{
+		EngineHost.PressKey(key);
+		EngineHost.RunFrames(2);
+	}
+
+	static void ClickGrid(float x, float y)
+	{
+		EngineHost.SetMouse(x, y);
+		EngineHost.RunFrame();
+		EngineHost.PressMouse(0);
+		EngineHost.RunFrame();
+	}
+
+	[Fact]
+	public void WorldEditorPlacesAndRemovesBuildingsSavesOnLeavingAndTheNextStartLoadsIt()
+	{
+		EngineHost.IsDebugBuild = true;
+		// the 20 random patterns, the same each run
+		UnityEngine.Random.seed = 1;
+		StartGame();
+		Key(KeyCode.E);
+		Assert.Equal(CurrentGameState.GS_EditMode, GameState.Instance().mCurrentState);
+		Assert.Contains("Pattern: 1 / 20", EngineHost.LastGUI);
+		ChunkSpawnPattern first = GameState.Instance().SpawnManager().GetSpawnPatternCollection().mPatterns[0];
+		byte[] before = (byte[])first.mSpawnBits.Clone();
+
+		Key(KeyCode.Alpha2);
+		ClickGrid(640f, 360f);
+		int placed = Enumerable.Range(0, before.Length).Single(i => first.mSpawnBits[i] != before[i]);
+		Assert.Equal(2, first.mSpawnBits[placed]);
+		EngineHost.Click("Next");
+		EngineHost.RunFrames(2);
+		Assert.Contains("Pattern: 2 / 20", EngineHost.LastGUI);
+		ChunkSpawnPattern second = GameState.Instance().SpawnManager().GetSpawnPatternCollection().mPatterns[1];
+		ClickGrid(640f, 360f);
+		Assert.Equal(2, second.mSpawnBits[placed]);
+		ClickGrid(640f, 360f);
+		Assert.Equal(0, second.mSpawnBits[placed]);
+
+		Key(KeyCode.E);
+		Assert.Equal(CurrentGameState.GS_IntroScreen, GameState.Instance().mCurrentState);
+		Assert.True(File.Exists("Assets/Resources/Worlds/Basic.bytes"));
+
+		EngineHost.TakeLog();
+		StartGame();
+		Assert.DoesNotContain("ERROR: Could not find world def:Basic", EngineHost.TakeLog());
+		ChunkSpawnPattern loaded = GameState.Instance().SpawnManager().GetSpawnPatternCollection().mPatterns[0];
+		Assert.Equal(2, loaded.mSpawnBits[placed]);
+		Assert.Equal(first.mSpawnBits, loaded.mSpawnBits);
+	}
+
+	static string Outline(GameEventsCollection collection)
+	{
+		return string.Join(";", collection.eventGroups.Select(g => g.groupName + ":" + string.Join(",", g.events.Select(e => e.GetLabel()))));
+	}
+
+	[Fact]
+	public void GameLoadsBasicEventsAndTheySaveAndLoadBackAsXml()
+	{
+		StartGame();
+		GameEventsCollection basic = GameEventStateManager.Instance().eventCollection;
+		Assert.Equal(8, ((GE_CameraShake)basic.FindEvent("CameraShakes", "Crash")).numShakes);
+
+		GameEventsSaveData data = new GameEventsSaveData();
+		data.mEventsCollection = basic;
+		GameEventsLoadSave.Save("Copy", data, null, true);
+		GameEventsCollection copy = GameEventsLoadSave.Load("Copy", true).mEventsCollection;
+		Assert.Equal(Outline(basic), Outline(copy));
+		Assert.Equal(0.8f, ((GE_CameraShake)copy.FindEvent("CameraShakes", "Crash")).speed);
+	}
+
+	[Fact]
+	public void SpawnEventSavedWithoutANameLoadsFromBytesWithAnEmptyOne()
+	{
+		GameEventsCollection collection = GameEventsCollection.CreateContainerInstance();
+		GE_Spawn spawn = (GE_Spawn)collection.CreateEvent(typeof(GE_Spawn), collection.eventGroups[0]);
+		spawn.spawnedObjectName = null;
+		spawn.lifetime = 5f;
+		GameEventsSaveData data = new GameEventsSaveData();
+		data.mEventsCollection = collection;
+		GameEventsLoadSave.Save("Spawn", data, null, false);
+
+		GE_Spawn loaded = (GE_Spawn)GameEventsLoadSave.Load("Spawn", false).mEventsCollection.eventGroups[0].events[0];
+		Assert.Equal(string.Empty, loaded.spawnedObjectName);
+		Assert.Equal(5f, loaded.lifetime);
+	}
+
+	[Fact]
+	public void ScratchEventEditor()
+	{
+		Start(GameScene.BuildEventEditor);
+		GameEventEditor editor = ((GameEventEditorHost)UnityEngine.Object.FindObjectOfType(typeof(GameEventEditorHost))).editor;
+		editor.CreateNew();
+		EngineHost.RunFrames(2);
+		Console.WriteLine("A " + string.Join("|", EngineHost.LastGUI));
+		EngineHost.Click("Add"); EngineHost.RunFrames(2);
+		Console.WriteLine("B " + string.Join("|", EngineHost.LastGUI));
+		EngineHost.Type("Shakes"); EngineHost.RunFrames(2);
+		Console.WriteLine("C " + string.Join("|", EngineHost.LastGUI));
+		EngineHost.Click("GE_CameraShake"); EngineHost.RunFrames(2);
+		Console.WriteLine("D " + string.Join("|", EngineHost.LastGUI));
+		EngineHost.Type("Big"); EngineHost.RunFrames(2);
+		EngineHost.Click("GE_Delay"); EngineHost.RunFrames(2);
+		EngineHost.Type("Wait"); EngineHost.RunFrames(2);
+		Console.WriteLine("E " + string.Join("|", EngineHost.LastGUI));
+		EngineHost.Click("GE_Spawn"); EngineHost.RunFrames(2);
+		Console.WriteLine("F " + string.Join("|", EngineHost.LastGUI));
+		editor.Save("Made");
+		Console.WriteLine(File.ReadAllText("Assets/Resources/EventCollections/Made.xml"));
+		editor.CreateNew();
+		editor.Load("Made");
+		EngineHost.RunFrames(2);
+		Console.WriteLine("G " + string.Join("|", EngineHost.LastGUI));
+		Console.WriteLine(string.Join("\n", EngineHost.TakeLog()));
+	}
+}

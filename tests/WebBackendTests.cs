@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The game's calls to its studio's web backend (version check, news, email signup), with the backend's
+/// stand-in started here on port 80, or not started for a server that is down.
+/// </summary>
+[Collection("net")]
+public class WebBackendTests : IDisposable
+{
+	readonly string folder = Path.Combine(Path.GetTempPath(), "WebBackendTests_" + Guid.NewGuid().ToString("N"));
+	HttpListener server;
+
+	void StartGame(string version)
+	{
+		Directory.CreateDirectory(folder);
+		File.WriteAllBytes(Path.Combine(folder, "one.png"), new Texture2D(32, 16, TextureFormat.RGBA32, false).EncodeToPNG());
+		File.WriteAllText(Path.Combine(folder, "news.json"), "[{\"id\":\"7\",\"headline\":\"Sunset patch\",\"text\":\"Faster craft.\","
+			+ "\"linkurl\":\"http://www.game-studio.example/patch\",\"imageurl\":\"http://news.game-studio.example/LatestNews/one.png\"}]");
+		if (version != null) server = WebBackend.Start(new[] { "--version", version, "--news", Path.Combine(folder, "news.json") });
+
+		EngineHost.Reset();
+		string root = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(root, "Assets", "Resources"))) { root = Path.GetDirectoryName(root.TrimEnd('/')); }
+		EngineHost.ResourcesRoot = Path.Combine(root, "Assets", "Resources");
+		EngineHost.PlayerPrefsPath = Path.Combine(folder, "prefs.txt");
+		EngineHost.IsDebugBuild = false;
+		EngineHost.RegisterScene(GameScene.Build);
+		EngineHost.LoadScene();
+		// ObtaNo's connection is the ObtaNo tests' to use: with no appID, BMConnection's Start leaves it alone.
+		((ObtaNoAuthenticationModule)UnityEngine.Object.FindObjectOfType(typeof(ObtaNoAuthenticationModule))).appID = "";
+		EngineHost.RunFrames(10);
+		// the demo build's warning comes first
+		Click("OK");
+	}
+
+	void QuitGame()
+	{
+		if (!EngineHost.QuitRequested) { Application.Quit(); }
+		EngineHost.RunFrame();
+		EngineHost.Reset();
+		server?.Close();
+		server = null;
+	}
+
+	public void Dispose()
+	{
+		QuitGame();
+		Directory.Delete(folder, true);
+	}
+
+	static void Click(string text)
+	{
+		EngineHost.Click(text);
+		EngineHost.RunFrames(10);
+	}
+
+	static bool Shows(string text) { return EngineHost.LastGUI.Contains(text); }
+
+	// runs frames while the backend's replies arrive in the background
+	static bool RunUntil(Func<bool> condition)
+	{
+		DateTime end = DateTime.Now.AddSeconds(5);
+		while (!condition() && DateTime.Now < end) { EngineHost.RunFrame(); Thread.Sleep(2); }
+		return condition();
+	}
+
+	// starts the round from the main menu, or from the game over screen, and ends it as sunset does
+	static void PlayRound(string button)
+	{
+		Click(button);
+		Assert.Equal(CurrentGameState.GS_Playing, GameState.Instance().mCurrentState);
+		GameState.Instance().mPlayer.NotifySunWentDown();
+		Assert.True(RunUntil(() => { if (Shows("[Next]")) EngineHost.Click("Next"); return Shows("[PLAY AGAIN]"); }));
+	}
+
+	[Fact]
+	public void NewerVersionAsksToUpdateAndYesOpensTheDownloadPage()
+	{
+		StartGame("0.26");
+		Assert.True(RunUntil(() => Shows("Update!")));
+		Click("YES");
+		Assert.Contains("OpenURL http://www.game-studio.example/racethesun/download/", EngineHost.OpenedURLs);
+	}
+
+	[Theory]
+	[InlineData("0.251")]
+	[InlineData(null)]
+	public void SameVersionOrServerDownFinishesTheCheckWithoutDialog(string version)
+	{
+		StartGame(version);
+		Assert.True(RunUntil(() => GameState.Instance().bFinishedVersionCheck));
+		EngineHost.RunFrames(30);
+		Assert.False(GameState.Instance().bNewVersionAvailable);
+		Assert.False(Shows("Update!"));
+	}
+
+	[Fact]
+	public void NewsIsListedWithItsImageAndOpensItsLinkOrShowsTheFailure()
+	{
+		StartGame("0.251");
+		var items = (List<NewsItem>)typeof(RaceTheSunHUD).GetField("mLoadedNewsItems", BindingFlags.NonPublic | BindingFlags.Instance)
+			.GetValue(UnityEngine.Object.FindObjectOfType(typeof(RaceTheSunHUD)));
+		Assert.True(RunUntil(() => Shows("Sunset patch") && items[0].texture != null));
+		Assert.True(Shows("Faster craft."));
+		Assert.Equal(32, items[0].texture.width);
+		// a click inside the first item of the news area (mouse y counts from the bottom)
+		EngineHost.SetMouse(100f, 321f);
+		EngineHost.PressMouse(0);
+		EngineHost.RunFrame();
+		Assert.Contains("OpenURL http://www.game-studio.example/patch", EngineHost.OpenedURLs);
+
+		QuitGame();
+		StartGame(null);
+		Assert.True(RunUntil(() => Shows(StringManager.GetString("newsstate_failed"))));
+	}
+
+	[Fact]
+	public void EmailPopupAfterSixRoundsLaterNeverAndSubmit()
+	{
+		const string ask = "Register your email for Race The Sun news!";
+		StartGame("0.251");
+		PlayRound("Standard Mode");
+		for (int round = 2; round <= 6; round++) PlayRound("PLAY AGAIN");
+		// Later closes it for this session only
+		Click("PLAY AGAIN");
+		Assert.True(Shows(ask));
+		Click("Later");
+		Assert.False(Shows(ask));
+		PlayRound("PLAY AGAIN");
+		Click("PLAY AGAIN");
+		Assert.Equal(CurrentGameState.GS_Playing, GameState.Instance().mCurrentState);
+		Assert.False(PlayerPrefs.HasKey("email_dontask"));
+
+		// next session: an error reply fails, a good address succeeds
+		QuitGame();
+		StartGame("0.251");
+		PlayRound("Standard Mode");
+		for (int round = 2; round <= 6; round++) PlayRound("PLAY AGAIN");
+		Click("PLAY AGAIN");
+		Assert.True(Shows(ask));
+		EngineHost.Type("not an address");
+		Click("Submit");
+		Assert.True(RunUntil(() => Shows("Sorry, there was a server issue or something... Maybe try again?")));
+		EngineHost.Type("me@example.com");
+		Click("Submit");
+		Assert.True(RunUntil(() => Shows("Success! Check your email for a confirmation message")));
+
+		// with the server down it fails too; Never stores the opt-out
+		QuitGame();
+		File.Delete(Path.Combine(folder, "prefs.txt"));
+		StartGame(null);
+		PlayRound("Standard Mode");
+		for (int round = 2; round <= 6; round++) PlayRound("PLAY AGAIN");
+		Click("PLAY AGAIN");
+		Click("Submit");
+		Assert.True(RunUntil(() => Shows("Sorry, there was a server issue or something... Maybe try again?")));
+		Click("Never");
+		Assert.Equal(1, PlayerPrefs.GetInt("email_dontask"));
+	}
+}
