@@ -218,10 +218,10 @@ public static class GameScene
 	static GameObject Cloud(string name, Material material)
 	{
 		GameObject cloud = Prefab(name);
-		cloud.transform.localScale = new Vector3(300f, 40f, 300f);
-		cloud.AddComponent<Collider>();
 		cloud.AddComponent<MeshRenderer>().sharedMaterial = material;
 		cloud.AddComponent<PlaneShadow>();
+		// the spawner scales a cloud 3 to 5 times: its body is 300 to 500 wide
+		Child(cloud, "CloudBody", Vector3.zero, new Vector3(100f, 12f, 100f)).AddComponent<Collider>();
 		return cloud;
 	}
 

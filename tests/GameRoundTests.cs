@@ -99,10 +99,10 @@ public class GameRoundTests : IDisposable
 		return (GameObject)UnityEngine.Object.Instantiate(prefab, player.transform.position + new Vector3(ahead, 0f, 0f), Quaternion.identity);
 	}
 
-	void PutBuilding(float ahead = 40f)
+	GameObject PutBuilding(float ahead = 40f)
 	{
 		GameObject prefab = game.SpawnManager().BuildingClasses[0].BuildingStyles[0].Prefab;
-		UnityEngine.Object.Instantiate(prefab, new Vector3(player.transform.position.x + ahead, 0f, player.transform.position.z), Quaternion.identity);
+		return (GameObject)UnityEngine.Object.Instantiate(prefab, new Vector3(player.transform.position.x + ahead, 0f, player.transform.position.z), Quaternion.identity);
 	}
 
 	// the camera shake moves the camera away from where its parent holds it, within a few frames
@@ -129,12 +129,6 @@ public class GameRoundTests : IDisposable
 		EngineHost.RunFrames(30);
 		Assert.True(player.transform.position.x > x + 50f);
 
-		float z = player.transform.position.z;
-		EngineHost.SetAxis("Steering", 1f);
-		EngineHost.RunFrames(30);
-		EngineHost.SetAxis("Steering", 0f);
-		Assert.True(player.transform.position.z < z - 5f);
-
 		Put(Powerup.PowerupType.PT_Jump);
 		EngineHost.RunFrames(12);
 		Assert.Equal(1, player.NumJumpPowerups);
@@ -143,8 +137,81 @@ public class GameRoundTests : IDisposable
 		Assert.Equal(0, player.NumJumpPowerups);
 		Assert.True(player.transform.position.y > 5f);
 
+		float z = player.transform.position.z;
+		EngineHost.SetAxis("Steering", 1f);
+		EngineHost.RunFrames(30);
+		EngineHost.SetAxis("Steering", 0f);
+		Assert.True(player.transform.position.z < z - 5f);
+
 		Until(() => UnityEngine.Object.FindObjectsOfType(typeof(Powerup)).Cast<Powerup>().Any(p => p.transform.position.x > player.transform.position.x + 500f), 300);
 		Assert.Contains(GameObject.FindGameObjectsWithTag("buildings"), b => b.renderer.enabled && b.transform.position.x > player.transform.position.x);
 		Assert.True(game.SpawnManager().sunPivot.transform.eulerAngles.z > sunStart + 5f);
+	}
+
+	[Fact]
+	public void DistanceScoresTrisFillTheComboAndRaiseTheMultiplierBoostSpeedsUpAndPainSlowsDown()
+	{
+		StartGame();
+		Play();
+		// only the pickups put here
+		game.SpawnManager().mPowerupDistanceFrequency = float.MaxValue;
+		long score = player.Score();
+		EngineHost.RunFrames(30);
+		Assert.True(player.Score() > score);
+
+		for (int i = 0; i < 9; i++) { Put(Powerup.PowerupType.PT_Coin); EngineHost.RunFrames(8); }
+		Assert.Equal(9, player.TriComboCount());
+		Assert.Equal(1, player.Multiplier());
+		Put(Powerup.PowerupType.PT_Coin);
+		EngineHost.RunFrames(8);
+		Assert.Equal(0, player.TriComboCount());
+		Assert.Equal(2, player.Multiplier());
+		Assert.Equal(1000, player.ExtraPoints());
+		Until(() => player.Distance() > 500f, 120);
+		Assert.True(Shows(player.Score().ToString("n0")));
+		Assert.True(Shows("x 2"));
+
+		Put(Powerup.PowerupType.PT_Boost);
+		EngineHost.RunFrames(60);
+		Assert.True(player.mDesiredVelocity.x > player.maxSpeedDefault + 20f);
+		Assert.True(player.mBoosterTrailPlanes.All(trail => trail.enabled));
+		EngineHost.RunFrames(140);
+		Assert.True(player.mBoosterTrailPlanes.All(trail => !trail.enabled));
+
+		float speed = player.mDesiredVelocity.x;
+		Put(Powerup.PowerupType.PT_Pain);
+		EngineHost.RunFrames(8);
+		Assert.True(player.mDesiredVelocity.x < speed * 0.5f);
+		Assert.Equal(1, player.Multiplier());
+		// HitPainObject fades the screen red
+		RaceTheSunHUD hud = player.GetComponent<RaceTheSunHUD>();
+		Until(() => hud.mFadeColor.r == 1f && hud.mFadeColor.g == 0f && hud.mFadeColor.a > 0.3f, 20);
+	}
+
+	[Fact]
+	public void ShadowLowersTheLightACrashEndsTheRoundWithTheCrashShakeAndSoDoesTheSunset()
+	{
+		StartGame();
+		Play();
+		// a cloud between the camera and the sun
+		Vector3 camera = Camera.main.transform.position;
+		Vector3 toSun = (game.SpawnManager().sunPivot.mSun.transform.position - camera).normalized;
+		UnityEngine.Object.Instantiate(game.SpawnManager().mCloudPrefabs[0], camera + toSun * 150f, Quaternion.identity);
+		EngineHost.RunFrames(2);
+		Assert.Equal(0.5f, player.CurrentLightLevel);
+		Until(() => player.CurrentLightLevel == 1f, 120);
+
+		GameObject building = PutBuilding();
+		Until(() => game.mCurrentState == CurrentGameState.GS_GameOver, 30);
+		Assert.True(player.Dead());
+		Assert.True(CameraShakes());
+		UnityEngine.Object.Destroy(building);
+
+		UntilRestartAllowed();
+		Play();
+		game.SpawnManager().sunPivot.AddRotation(35f, 1f);
+		Until(() => game.mCurrentState == CurrentGameState.GS_GameOver, 900);
+		Assert.Equal(0f, player.CurrentLightLevel);
+		Assert.Contains(log, line => line.Contains("action=SunSet"));
 	}
 }

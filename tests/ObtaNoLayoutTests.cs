@@ -12,7 +12,7 @@ using Xunit;
 /// The phone's control layout and ObtaNo's on-screen parts (notices, boxes, device list), on the ObtaNo
 /// object the game's scene holds.
 /// </summary>
-[Collection("net")]
+[Collection("obtano")]
 public class ObtaNoLayoutTests
 {
 	readonly ObtaNoGame game;

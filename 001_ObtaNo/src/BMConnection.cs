@@ -430,6 +430,7 @@ public class BMConnection : MonoBehaviour
             if (hasFatalError)
             {
                 iconToDraw = bmLogoError;
+                BMErrorBox.ShowError(fatalErrorMsg);
             }
 
             buttonRect.x = LogoPosition.x;

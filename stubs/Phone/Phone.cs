@@ -165,7 +165,7 @@ public class Phone
 		output.WriteLine("phone " + Id + ": " + from + " closed the link");
 	}
 
-	/// <summary>One piece of a layout; the whole layout's buttons are printed once it is in.</summary>
+	/// <summary>One piece of a layout; the whole layout's buttons (the hidden ones marked) are printed once it is in.</summary>
 	void Chunk(BMByteChunk chunk)
 	{
 		output.WriteLine("phone " + Id + ": layout " + chunk.SetId + " bytes " + chunk.StartByte + "-" + (chunk.StartByte + chunk.Bytes.Length) + " of " + chunk.TotalSize);
@@ -178,7 +178,7 @@ public class Phone
 		XmlDocument document = new XmlDocument();
 		document.LoadXml(Encoding.UTF8.GetString(layout));
 		List<string> buttons = new List<string>();
-		foreach (XmlElement element in document.SelectNodes("//*[@name]")) { buttons.Add(element.GetAttribute("name") + "=" + element.GetAttribute("handler")); }
+		foreach (XmlElement element in document.SelectNodes("//*[@name]")) { buttons.Add(element.GetAttribute("name") + "=" + element.GetAttribute("handler") + (element.GetAttribute("hidden") == "true" ? "(hidden)" : "")); }
 		output.WriteLine("phone " + Id + ": layout " + chunk.SetId + " buttons " + string.Join(" ", buttons));
 	}
 
