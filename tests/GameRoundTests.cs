@@ -87,10 +87,13 @@ public class GameRoundTests : IDisposable
 		Until(() => Camera.main.transform.parent == player.mCameraRoot, 240);
 	}
 
-	// the death sequence, then the game over screen until PLAY AGAIN can be clicked
+	// the death sequence, then the game over screen until PLAY AGAIN can be clicked (the objectives hint,
+	// shown once from the second round on, is dismissed)
 	void UntilRestartAllowed()
 	{
-		Until(() => Shows("[PLAY AGAIN]") || Shows("[Next]") || Shows("[Got it!]"), 600);
+		Until(() => Shows("[PLAY AGAIN]") || Shows("[Got it!]"), 600);
+		if (Shows("[Got it!]")) { Click("Got it!"); }
+		Until(() => Shows("[PLAY AGAIN]"), 300);
 	}
 
 	GameObject Put(Powerup.PowerupType type, float ahead = 20f)
@@ -213,5 +216,199 @@ public class GameRoundTests : IDisposable
 		Until(() => game.mCurrentState == CurrentGameState.GS_GameOver, 900);
 		Assert.Equal(0f, player.CurrentLightLevel);
 		Assert.Contains(log, line => line.Contains("action=SunSet"));
+	}
+
+	[Fact]
+	public void GameOverShowsTheScoreAndANewHighScoreWhichIsSavedPlayAgainAndMainWorkAndTheNextStartShowsIt()
+	{
+		StartGame();
+		Play();
+		Put(Powerup.PowerupType.PT_Coin);
+		EngineHost.RunFrames(30);
+		GameObject building = PutBuilding();
+		Until(() => game.mCurrentState == CurrentGameState.GS_GameOver, 30);
+		long best = player.Score();
+		UntilRestartAllowed();
+		Assert.True(Shows("Score: " + best.ToString("n0")));
+		Assert.True(Shows("New High Score!"));
+		Assert.Equal(best.ToString(), PlayerPrefs.GetString("LocalHighscore"));
+
+		Click("Main");
+		Assert.Equal(CurrentGameState.GS_IntroScreen, game.mCurrentState);
+		Assert.True(Shows("[PLAY]"));
+		UnityEngine.Object.Destroy(building);
+		Play();
+		PutBuilding();
+		Until(() => game.mCurrentState == CurrentGameState.GS_GameOver, 30);
+		UntilRestartAllowed();
+		Assert.True(player.Score() < best);
+		Assert.True(Shows("(High Score:" + best.ToString("n0") + ")"));
+		Click("PLAY AGAIN");
+		Assert.Equal(CurrentGameState.GS_Playing, game.mCurrentState);
+
+		QuitGame();
+		StartGame();
+		Click("Standard Mode");
+		Click("MORE STATS");
+		Assert.True(Shows("Best Score: " + best.ToString("n0")));
+	}
+
+	[Fact]
+	public void PauseFreezesTheRoundAndOffersResumeOptionsAndMainWithItsConfirmation()
+	{
+		StartGame();
+		Play();
+		Until(() => Shows("[mPauseTex]"), 300);
+		Click("mPauseTex");
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(Shows("Paused") && Shows("[Resume]") && Shows("[Options]") && Shows("[Main]"));
+		Vector3 position = player.transform.position;
+		EngineHost.RunFrames(30);
+		Assert.Equal(position, player.transform.position);
+		Click("Resume");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.NotEqual(position, player.transform.position);
+
+		EngineHost.PressButton("Pause");
+		EngineHost.RunFrames(10);
+		Assert.Equal(0f, Time.timeScale);
+		Click("Options");
+		Assert.True(Shows("[Done]"));
+		Click("Done");
+		Click("Main");
+		Assert.True(Shows("Quit To Main?"));
+		Click("NO");
+		Assert.Equal(CurrentGameState.GS_Playing, game.mCurrentState);
+		Click("Main");
+		Click("YES");
+		Assert.Equal(CurrentGameState.GS_IntroScreen, game.mCurrentState);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(Shows("[PLAY]"));
+	}
+
+	void Key(KeyCode key)
+	{
+		EngineHost.PressKey(key);
+		EngineHost.RunFrames(2);
+	}
+
+	// a round whose objectives the debug key L completes (a level-up), ended with the debug key D
+	void LevelUpRound(int newLevel)
+	{
+		if (game.mCurrentState != CurrentGameState.GS_Playing) { Play(); }
+		Key(KeyCode.L);
+		Key(KeyCode.D);
+		Until(() => Shows("[Next]"), 600);
+		Assert.True(Shows("NEW LEVEL: " + newLevel));
+	}
+
+	[Fact]
+	public void RoundStatsCompleteObjectivesLevelUpsUnlockAbilitiesForSlotsAndAllIsReadBackOnTheNextStart()
+	{
+		StartGame(debugBuild: true);
+		Play();
+		game.SpawnManager().mPowerupDistanceFrequency = float.MaxValue;
+		for (int i = 0; i < 5; i++) { Put(Powerup.PowerupType.PT_Coin); EngineHost.RunFrames(8); }
+		Until(() => Shows("[X] Collect 5 tris in one round"), 60);
+		PlayerStats stats = player.mStatsTemplate;
+		Assert.Equal(1, stats.GetStat(player.Stats(), PlayerStatType.RoundsPlayed));
+		Assert.Equal(5, stats.GetStat(player.Stats(), PlayerStatType.CoinsCollected));
+
+		LevelUpRound(2);
+		Click("Next");
+		UntilRestartAllowed();
+		Play();
+		LevelUpRound(3);
+		Click("Next");
+		UntilRestartAllowed();
+		Play();
+		LevelUpRound(4);
+		Assert.True(Shows("Unlocked: Magnet"));
+		Click("Next");
+		// the hint puts the focus on the first ability, which the menu action selects into a slot
+		Until(() => Shows("Select the Magnet ability to activate it.\n (Click the icon or use the [Action] button)"), 120);
+		EngineHost.PressButton("MenuAction");
+		EngineHost.RunFrames(2);
+		Assert.Equal(0, player.Stats().mAssignedAbilities[0]);
+		Assert.True(stats.IsAbilityActive(player.Stats(), ItemID.Ability_Magnet));
+
+		QuitGame();
+		StartGame();
+		Assert.Equal(4, player.Stats().Level);
+		Assert.Equal(0, player.Stats().mAssignedAbilities[0]);
+		Assert.Equal(3, player.mStatsTemplate.GetStat(player.Stats(), PlayerStatType.RoundsPlayed));
+		Assert.Equal(5, player.mStatsTemplate.GetStat(player.Stats(), PlayerStatType.CoinsCollected));
+	}
+
+	[Fact]
+	public void MusicFollowsTheStateEventsFireFromBasicEventsAndHintsAndStoryMessagesShow()
+	{
+		StartGame();
+		Click("Standard Mode");
+		Assert.Equal("IntroTrack", Music());
+		// a story message rises in the sky a few seconds into the main menu
+		string[] story = player.StoryMsgs.BuiltInMessages.Select(StringManager.GetString).ToArray();
+		Until(() => UnityEngine.Object.FindObjectsOfType(typeof(TextMesh)).Cast<TextMesh>().Any(text => story.Contains(text.text)), 240);
+
+		Play();
+		game.SpawnManager().mPowerupDistanceFrequency = float.MaxValue;
+		Assert.Equal("Left/Right Keys To Steer", player.GetPlayerMessage());
+		Put(Powerup.PowerupType.PT_Jump);
+		EngineHost.RunFrames(8);
+		Assert.Equal("[up arrow] Activate Jump", player.GetPlayerMessage());
+		// DoJump shakes the camera
+		EngineHost.PressButton("Action");
+		Assert.True(CameraShakes());
+
+		Until(() => Music() == "PreRoundTrack", 300);
+		Until(() => Music() == "StageMelody0", 600);
+		game.SpawnManager().sunPivot.AddRotation(35f, 1f);
+		Until(() => Music() == "mSundownMusic", 120);
+		Put(Powerup.PowerupType.PT_Pain);
+		EngineHost.RunFrames(8);
+		// HitPainObject fades the screen red
+		RaceTheSunHUD hud = player.GetComponent<RaceTheSunHUD>();
+		Until(() => hud.mFadeColor.r == 1f && hud.mFadeColor.g == 0f && hud.mFadeColor.a > 0.3f, 20);
+		PutBuilding();
+		Until(() => game.mCurrentState == CurrentGameState.GS_GameOver, 30);
+		Assert.Equal("mAudio_GameOver", Music());
+	}
+
+	[Fact]
+	public void DebugKeysWorkInADebugBuildAndOtherwiseAnalyticsHitsAreLoggedForTheLaunchAndEachRound()
+	{
+		StartGame(debugBuild: true);
+		Play();
+		game.SpawnManager().mPowerupDistanceFrequency = float.MaxValue;
+		// T runs the scene's test event, CameraShakes.Crash
+		EngineHost.PressKey(KeyCode.T);
+		Assert.True(CameraShakes());
+		Key(KeyCode.U);
+		Assert.Equal(1, player.Stage());
+		Assert.Equal("Stage Override: 1", player.GetPlayerMessage() ?? "Stage Override: 1");
+		Key(KeyCode.S);
+		Assert.True(player.mBoosterTrailPlanes.All(trail => trail.enabled));
+		Key(KeyCode.J);
+		Assert.Equal(1, player.NumJumpPowerups);
+		EngineHost.RunFrames(30);
+		long score = player.Score();
+		Key(KeyCode.C);
+		Assert.True(player.Score() >= score * 10);
+		Key(KeyCode.L);
+		Assert.True(player.Stats().mThisRoundCompletedObjectives.All(done => done));
+		Key(KeyCode.D);
+		Assert.Equal(CurrentGameState.GS_GameOver, game.mCurrentState);
+		Assert.DoesNotContain(log, line => line.StartsWith("Analytics"));
+		QuitGame();
+
+		StartGame();
+		Assert.Contains("Analytics page view: 0.251_/GameLaunch", log);
+		Play();
+		Key(KeyCode.D);
+		Assert.Equal(CurrentGameState.GS_Playing, game.mCurrentState);
+		PutBuilding();
+		Until(() => game.mCurrentState == CurrentGameState.GS_GameOver, 30);
+		Assert.Single(log, line => line.Contains("action=Started_Round"));
+		Assert.Contains(log, line => line.Contains("action=Finished_Round label=Score value=" + player.Score()));
 	}
 }

@@ -88,6 +88,9 @@ public class GameToolsTests : IDisposable
 		ClickGrid(640f, 360f);
 		int placed = Enumerable.Range(0, before.Length).Single(i => first.mSpawnBits[i] != before[i]);
 		Assert.Equal(2, first.mSpawnBits[placed]);
+		EngineHost.Slide(0, 40f);
+		EngineHost.RunFrames(2);
+		Assert.Contains("Difficulty Rating: (40)", EngineHost.LastGUI);
 		EngineHost.Click("Next");
 		EngineHost.RunFrames(2);
 		Assert.Contains("Pattern: 2 / 20", EngineHost.LastGUI);
@@ -107,6 +110,7 @@ public class GameToolsTests : IDisposable
 		ChunkSpawnPattern loaded = GameState.Instance().SpawnManager().GetSpawnPatternCollection().mPatterns[0];
 		Assert.Equal(2, loaded.mSpawnBits[placed]);
 		Assert.Equal(first.mSpawnBits, loaded.mSpawnBits);
+		Assert.Equal(40f, loaded.mDifficulty);
 	}
 
 	static string Outline(GameEventsCollection collection)
@@ -145,32 +149,54 @@ public class GameToolsTests : IDisposable
 		Assert.Equal(5f, loaded.lifetime);
 	}
 
+	static void Click(string text)
+	{
+		EngineHost.Click(text);
+		EngineHost.RunFrames(2);
+	}
+
+	static void Type(string text, int field = 0)
+	{
+		EngineHost.Type(text, field);
+		EngineHost.RunFrames(2);
+	}
+
 	[Fact]
-	public void ScratchEventEditor()
+	public void EventEditorMakesACollectionSavesItAndLoadsItBack()
 	{
 		Start(GameScene.BuildEventEditor);
-		GameEventEditor editor = ((GameEventEditorHost)UnityEngine.Object.FindObjectOfType(typeof(GameEventEditorHost))).editor;
-		editor.CreateNew();
-		EngineHost.RunFrames(2);
-		Console.WriteLine("A " + string.Join("|", EngineHost.LastGUI));
-		EngineHost.Click("Add"); EngineHost.RunFrames(2);
-		Console.WriteLine("B " + string.Join("|", EngineHost.LastGUI));
-		EngineHost.Type("Shakes"); EngineHost.RunFrames(2);
-		Console.WriteLine("C " + string.Join("|", EngineHost.LastGUI));
-		EngineHost.Click("GE_CameraShake"); EngineHost.RunFrames(2);
-		Console.WriteLine("D " + string.Join("|", EngineHost.LastGUI));
-		EngineHost.Type("Big"); EngineHost.RunFrames(2);
-		EngineHost.Click("GE_Delay"); EngineHost.RunFrames(2);
-		EngineHost.Type("Wait"); EngineHost.RunFrames(2);
-		Console.WriteLine("E " + string.Join("|", EngineHost.LastGUI));
-		EngineHost.Click("GE_Spawn"); EngineHost.RunFrames(2);
-		Console.WriteLine("F " + string.Join("|", EngineHost.LastGUI));
-		editor.Save("Made");
-		Console.WriteLine(File.ReadAllText("Assets/Resources/EventCollections/Made.xml"));
-		editor.CreateNew();
-		editor.Load("Made");
-		EngineHost.RunFrames(2);
-		Console.WriteLine("G " + string.Join("|", EngineHost.LastGUI));
-		Console.WriteLine(string.Join("\n", EngineHost.TakeLog()));
+		// with no collection open, the file name is the only text field
+		Type("Made");
+		Click("New");
+		Click("Add");
+		Type("Shakes");
+		Click("GE_CameraShake");
+		Type("Big");
+		// Event ID, then Number of shakes
+		Type("5", 1);
+		Click("GE_Spawn");
+		Type("Boom");
+		Click("UnitSphere");
+		Click("MainCamera");
+		Click("Attach To Relative Object");
+		// Event ID, Offset x, y, z, Spawned Object Name, then Object Lifetime
+		Type("-1", 5);
+		Click("Save");
+		Assert.True(File.Exists("Assets/Resources/EventCollections/Made.xml"));
+
+		Click("New");
+		Assert.DoesNotContain("[Shakes (2) ]", EngineHost.LastGUI);
+		Click("Load");
+		Click("Shakes (2)");
+		Assert.Contains("[Big (GE_CameraShake)]", EngineHost.LastGUI);
+		Assert.Contains("[Boom (GE_Spawn)]", EngineHost.LastGUI);
+		GameEventsCollection loaded = ((GameEventEditorHost)UnityEngine.Object.FindObjectOfType(typeof(GameEventEditorHost))).editor.eventContainer;
+		Assert.Equal("Unnamed Group:;Shakes:Big (GE_CameraShake),Boom (GE_Spawn)", Outline(loaded));
+		Assert.Equal(5, ((GE_CameraShake)loaded.FindEvent("Shakes", "Big")).numShakes);
+		GE_Spawn spawn = (GE_Spawn)loaded.FindEvent("Shakes", "Boom");
+		Assert.Equal("UnitSphere", spawn.spawnObjRef.objectID);
+		Assert.Equal(GameObjectType.MainCamera, spawn.relativeToObj.type);
+		Assert.False(spawn.attachToRelativeObj);
+		Assert.Equal(-1f, spawn.lifetime);
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using ObtaNo;
 using ObtaNo.Devices;
 using UnityEngine;
 using Xunit;
@@ -46,7 +45,7 @@ public class PhoneControlTests : IDisposable
 		player = GameState.Instance().mPlayer;
 		hud = player.GetComponent<RaceTheSunHUD>();
 
-		phone = game.Connect(System.Threading.Interlocked.Increment(ref nextPort), output);
+		phone = game.Connect(++nextPort, output);
 		device = game.Listed(phone);
 	}
 

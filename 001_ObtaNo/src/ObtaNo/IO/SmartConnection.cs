@@ -14,14 +14,16 @@ namespace ObtaNo.IO
     /// on the shared UDP socket, reliable ones on the phone's own socket. Packets that come in go to
     /// the device they name, which is marked alive; a ping is answered with an ACK. Every change of
     /// a phone's state (AVAILABLE -> CONNECTING -> CONNECTED -> DISCONNECTED) raises
-    /// DeviceStateChange.
+    /// DeviceStateChange. Socket threads raise both events through BMMessengerService, so they are
+    /// handled on the frame thread.
     /// </summary>
-    public class SmartConnection : INetConnection, ISocketListener, IDisposable
+    public class SmartConnection : INetConnection, ISocketListener, IDisposable, BMInternalMessenger
     {
         private static ILogger log = LoggerFactory.GetLogger("SmartConnection");
 
         public event DeviceConnectionStateEvent DeviceStateChange;
         public event ServerErrorEvent ServerError;
+        public event BMInternalMessageEvent BMInternalMessage;
 
         private BMAddress localAddress;
         private ServerInterface serverInterface;
@@ -32,6 +34,8 @@ namespace ObtaNo.IO
         {
             localAddress = new BMAddress(IPAddress.Any, unreliablePort, reliablePort);
             serverInterface = new ServerInterface(this);
+            BMMessengerService.getInstance().AddMessenger(this);
+            BMMessengerService.getInstance().InternalMessage += new BMInternalMessageEvent(HandleInternalMessage);
         }
 
         public void clearEvents()
@@ -193,17 +197,23 @@ namespace ObtaNo.IO
         private void OnDeviceStateChange(BMDevice device, ConnectionState fromState, ConnectionState toState)
         {
             log.Debug("{0}: {1} -> {2}", device.GetDeviceName(), fromState, toState);
-            if (DeviceStateChange != null)
-            {
-                DeviceStateChange(this, device, fromState, toState);
-            }
+            BMInternalMessage(this, "DeviceStateChange", device, fromState, toState);
         }
 
         private void OnServerError(ObtaNoException exception)
         {
-            if (ServerError != null)
+            BMInternalMessage(this, "ServerError", exception);
+        }
+
+        public void HandleInternalMessage(BMInternalMessenger sender, string messageId, params object[] parameters)
+        {
+            if (messageId == "DeviceStateChange" && DeviceStateChange != null)
             {
-                ServerError(exception);
+                DeviceStateChange(this, (BMDevice)parameters[0], (ConnectionState)parameters[1], (ConnectionState)parameters[2]);
+            }
+            else if (messageId == "ServerError" && ServerError != null)
+            {
+                ServerError((ObtaNoException)parameters[0]);
             }
         }
 
