@@ -1,7 +1,7 @@
 // Stands in for the game's scene and prefabs as Unity would load them: no scene file is read, the objects
 // the scripts reference are made here in code, with their inspector fields, blank placeholder textures and
 // clips, and a skin holding the styles the HUD names. BuildEventEditor plays the Unity editor's part for
-// GameEventEditor: it creates it, runs OnEnable and calls OnDrawGUI every frame.
+// GameEventEditor: it creates it, runs OnEnable, calls OnDrawGUI every frame and offers New, Load and Save.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -305,9 +305,10 @@ public static class GameScene
 		player.ObtaNoTiltUpButtonTex = Tex("ObtaNoTiltUpButtonTex");
 		player.ObtaNoTiltDownButtonTex = Tex("ObtaNoTiltDownButtonTex");
 		player.gameEventTest = "CameraShakes.Crash";
+		// with no light (level 0) the craft has no power and comes to a stop, which is how a sunset ends the round
 		player.mPowerMeterLevels = new Player.PowerMeterLevel[5];
 		for (int i = 0; i < player.mPowerMeterLevels.Length; ++i) {
-			player.mPowerMeterLevels[i] = new Player.PowerMeterLevel() { mMeterScale = i / 4f, mSpeedScale = 0.4f + 0.15f * i };
+			player.mPowerMeterLevels[i] = new Player.PowerMeterLevel() { mMeterScale = i / 4f, mSpeedScale = i == 0 ? 0f : 0.4f + 0.15f * i };
 		}
 
 		RaceTheSunHUD hud = obj.AddComponent<RaceTheSunHUD>();
@@ -449,13 +450,20 @@ public static class GameScene
 	}
 }
 
-// The editor's part for GameEventEditor: its screen is drawn every frame.
+// The editor's part for GameEventEditor: its screen is drawn every frame, and under it the editor window's
+// file row: the collection's name (Assets/Resources/EventCollections/<name>.xml) and New, Load and Save.
 public class GameEventEditorHost : MonoBehaviour
 {
 	public GameEventEditor editor;
+	string fileName = "NewEvents";
 
 	void OnGUI()
 	{
 		editor.OnDrawGUI();
+		GUILayout.Label("File:");
+		fileName = GUILayout.TextField(fileName);
+		if (GUILayout.Button("New")) editor.CreateNew();
+		if (GUILayout.Button("Load")) editor.Load(fileName);
+		if (GUILayout.Button("Save")) editor.Save(fileName);
 	}
 }

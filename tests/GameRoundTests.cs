@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -15,20 +15,20 @@ using Xunit;
 public class GameRoundTests : IDisposable
 {
 	readonly string prefsPath = Path.Combine(Path.GetTempPath(), "GameRoundTests_" + Guid.NewGuid().ToString("N") + ".txt");
-	readonly List<string> log = new List<string>();
+	readonly ConcurrentQueue<string> log = new ConcurrentQueue<string>();
 
 	GameState game;
 	Player player;
 
 	public GameRoundTests()
 	{
-		EngineHost.LogWritten += log.Add;
+		EngineHost.LogWritten += log.Enqueue;
 	}
 
 	public void Dispose()
 	{
 		QuitGame();
-		EngineHost.LogWritten -= log.Add;
+		EngineHost.LogWritten -= log.Enqueue;
 		EngineHost.IsDebugBuild = false;
 		File.Delete(prefsPath);
 	}
@@ -96,6 +96,13 @@ public class GameRoundTests : IDisposable
 		Until(() => Shows("[PLAY AGAIN]"), 300);
 	}
 
+	// only the pickups and buildings a case puts in front of the craft (before PLAY: the first rows spawn with the round)
+	void EmptyWorld()
+	{
+		game.SpawnManager().mPowerupDistanceFrequency = float.MaxValue;
+		game.SpawnManager().mBuildingSpawnDistance = float.MinValue;
+	}
+
 	GameObject Put(Powerup.PowerupType type, float ahead = 20f)
 	{
 		GameObject prefab = game.SpawnManager().mPowerupPrefabs.Select(info => info.Prefab).First(p => p.GetComponent<Powerup>().mType == type);
@@ -155,9 +162,8 @@ public class GameRoundTests : IDisposable
 	public void DistanceScoresTrisFillTheComboAndRaiseTheMultiplierBoostSpeedsUpAndPainSlowsDown()
 	{
 		StartGame();
+		EmptyWorld();
 		Play();
-		// only the pickups put here
-		game.SpawnManager().mPowerupDistanceFrequency = float.MaxValue;
 		long score = player.Score();
 		EngineHost.RunFrames(30);
 		Assert.True(player.Score() > score);
@@ -199,10 +205,11 @@ public class GameRoundTests : IDisposable
 		// a cloud between the camera and the sun
 		Vector3 camera = Camera.main.transform.position;
 		Vector3 toSun = (game.SpawnManager().sunPivot.mSun.transform.position - camera).normalized;
-		UnityEngine.Object.Instantiate(game.SpawnManager().mCloudPrefabs[0], camera + toSun * 150f, Quaternion.identity);
+		GameObject cloud = (GameObject)UnityEngine.Object.Instantiate(game.SpawnManager().mCloudPrefabs[0], camera + toSun * 150f, Quaternion.identity);
 		EngineHost.RunFrames(2);
 		Assert.Equal(0.5f, player.CurrentLightLevel);
 		Until(() => player.CurrentLightLevel == 1f, 120);
+		UnityEngine.Object.Destroy(cloud);
 
 		GameObject building = PutBuilding();
 		Until(() => game.mCurrentState == CurrentGameState.GS_GameOver, 30);
@@ -295,7 +302,6 @@ public class GameRoundTests : IDisposable
 	// a round whose objectives the debug key L completes (a level-up), ended with the debug key D
 	void LevelUpRound(int newLevel)
 	{
-		if (game.mCurrentState != CurrentGameState.GS_Playing) { Play(); }
 		Key(KeyCode.L);
 		Key(KeyCode.D);
 		Until(() => Shows("[Next]"), 600);
@@ -306,8 +312,8 @@ public class GameRoundTests : IDisposable
 	public void RoundStatsCompleteObjectivesLevelUpsUnlockAbilitiesForSlotsAndAllIsReadBackOnTheNextStart()
 	{
 		StartGame(debugBuild: true);
+		EmptyWorld();
 		Play();
-		game.SpawnManager().mPowerupDistanceFrequency = float.MaxValue;
 		for (int i = 0; i < 5; i++) { Put(Powerup.PowerupType.PT_Coin); EngineHost.RunFrames(8); }
 		Until(() => Shows("[X] Collect 5 tris in one round"), 60);
 		PlayerStats stats = player.mStatsTemplate;
@@ -344,6 +350,7 @@ public class GameRoundTests : IDisposable
 	public void MusicFollowsTheStateEventsFireFromBasicEventsAndHintsAndStoryMessagesShow()
 	{
 		StartGame();
+		EmptyWorld();
 		Click("Standard Mode");
 		Assert.Equal("IntroTrack", Music());
 		// a story message rises in the sky a few seconds into the main menu
@@ -351,7 +358,6 @@ public class GameRoundTests : IDisposable
 		Until(() => UnityEngine.Object.FindObjectsOfType(typeof(TextMesh)).Cast<TextMesh>().Any(text => story.Contains(text.text)), 240);
 
 		Play();
-		game.SpawnManager().mPowerupDistanceFrequency = float.MaxValue;
 		Assert.Equal("Left/Right Keys To Steer", player.GetPlayerMessage());
 		Put(Powerup.PowerupType.PT_Jump);
 		EngineHost.RunFrames(8);
@@ -378,14 +384,15 @@ public class GameRoundTests : IDisposable
 	public void DebugKeysWorkInADebugBuildAndOtherwiseAnalyticsHitsAreLoggedForTheLaunchAndEachRound()
 	{
 		StartGame(debugBuild: true);
+		EmptyWorld();
 		Play();
-		game.SpawnManager().mPowerupDistanceFrequency = float.MaxValue;
 		// T runs the scene's test event, CameraShakes.Crash
 		EngineHost.PressKey(KeyCode.T);
 		Assert.True(CameraShakes());
 		Key(KeyCode.U);
 		Assert.Equal(1, player.Stage());
-		Assert.Equal("Stage Override: 1", player.GetPlayerMessage() ?? "Stage Override: 1");
+		// the message blinks
+		Until(() => player.GetPlayerMessage() == "Stage Override: 1", 40);
 		Key(KeyCode.S);
 		Assert.True(player.mBoosterTrailPlanes.All(trail => trail.enabled));
 		Key(KeyCode.J);

@@ -13,6 +13,8 @@ using Xunit;
 public class GameToolsTests : IDisposable
 {
 	readonly string startDirectory = Directory.GetCurrentDirectory();
+	readonly string resourcesRoot = EngineHost.ResourcesRoot;
+	readonly string prefsPath = EngineHost.PlayerPrefsPath;
 	readonly string folder = Path.Combine(Path.GetTempPath(), "GameToolsTests_" + Guid.NewGuid().ToString("N"));
 
 	public GameToolsTests()
@@ -36,6 +38,8 @@ public class GameToolsTests : IDisposable
 		EngineHost.RunFrame();
 		EngineHost.Reset();
 		EngineHost.IsDebugBuild = false;
+		EngineHost.ResourcesRoot = resourcesRoot;
+		EngineHost.PlayerPrefsPath = prefsPath;
 		Directory.SetCurrentDirectory(startDirectory);
 		Directory.Delete(folder, true);
 	}

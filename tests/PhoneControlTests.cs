@@ -135,6 +135,8 @@ public class PhoneControlTests : IDisposable
 		phone.Type("tilt 0 0 1");
 		game.Until(() => control.SteeringValue() == 0f);
 
+		// jumps are taken once the intro's camera swing has ended with the camera on the craft
+		game.Until(() => Camera.main.transform.parent == player.mCameraRoot);
 		EngineHost.PressKey(KeyCode.J);
 		game.Until(() => player.NumJumpPowerups == 1);
 		phone.Type("onAction down");
@@ -193,6 +195,7 @@ public class PhoneControlTests : IDisposable
 		EngineHost.Click("PLAY AGAIN");
 		game.Until(() => GameState.Instance().mCurrentState == CurrentGameState.GS_Playing);
 		EngineHost.RunFrames(10);
-		Assert.DoesNotContain("Register your email for Race The Sun news!", EngineHost.LastGUI);
+		// the popup's buttons: Submit, Later, Never
+		Assert.DoesNotContain("[Later]", EngineHost.LastGUI);
 	}
 }

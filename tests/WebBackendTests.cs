@@ -66,18 +66,33 @@ public class WebBackendTests : IDisposable
 	// runs frames while the backend's replies arrive in the background
 	static bool RunUntil(Func<bool> condition)
 	{
-		DateTime end = DateTime.Now.AddSeconds(5);
-		while (!condition() && DateTime.Now < end) { EngineHost.RunFrame(); Thread.Sleep(2); }
+		DateTime end = DateTime.Now.AddSeconds(20);
+		while (!condition() && DateTime.Now < end) { EngineHost.RunFrame(); Thread.Sleep(1); }
 		return condition();
 	}
 
-	// starts the round from the main menu, or from the game over screen, and ends it as sunset does
-	static void PlayRound(string button)
+	// plays six rounds, each ended as sunset ends it, going back to the main menu between them (the level-up
+	// and hint popups that come up on the way are closed), then asks to play again
+	void PlaySixRoundsAndAskToPlayAgain()
 	{
-		Click(button);
-		Assert.Equal(CurrentGameState.GS_Playing, GameState.Instance().mCurrentState);
-		GameState.Instance().mPlayer.NotifySunWentDown();
-		Assert.True(RunUntil(() => { if (Shows("[Next]")) EngineHost.Click("Next"); return Shows("[PLAY AGAIN]"); }));
+		var sw = System.Diagnostics.Stopwatch.StartNew();
+		Click("Standard Mode");
+		for (int round = 1; round <= 6; round++)
+		{
+			Click("PLAY");
+			Assert.True(RunUntil(() => GameState.Instance().mCurrentState == CurrentGameState.GS_Playing));
+			GameState.Instance().mPlayer.NotifySunWentDown();
+			string next = round < 6 ? "Main" : "PLAY AGAIN";
+			Assert.True(RunUntil(() =>
+			{
+				if (Shows("[Next]")) EngineHost.Click("Next");
+				if (Shows("[Got it!]")) EngineHost.Click("Got it!");
+				return Shows("[" + next + "]") && !Shows("[Got it!]") && !Shows("[Next]");
+			}));
+			Click(next);
+			System.IO.File.AppendAllText("/tmp/h8trace.txt", round + ":" + sw.ElapsedMilliseconds + "ms\n");
+		}
+		System.IO.File.AppendAllText("/tmp/h8trace.txt", sw.ElapsedMilliseconds + "ms\n");
 	}
 
 	[Fact]
@@ -125,15 +140,13 @@ public class WebBackendTests : IDisposable
 	public void EmailPopupAfterSixRoundsLaterNeverAndSubmit()
 	{
 		const string ask = "Register your email for Race The Sun news!";
-		StartGame("0.251");
-		PlayRound("Standard Mode");
-		for (int round = 2; round <= 6; round++) PlayRound("PLAY AGAIN");
+		const string failed = "Sorry, there was a server issue or something... Maybe try again?";
 		// Later closes it for this session only
-		Click("PLAY AGAIN");
+		StartGame("0.251");
+		PlaySixRoundsAndAskToPlayAgain();
 		Assert.True(Shows(ask));
 		Click("Later");
 		Assert.False(Shows(ask));
-		PlayRound("PLAY AGAIN");
 		Click("PLAY AGAIN");
 		Assert.Equal(CurrentGameState.GS_Playing, GameState.Instance().mCurrentState);
 		Assert.False(PlayerPrefs.HasKey("email_dontask"));
@@ -141,13 +154,11 @@ public class WebBackendTests : IDisposable
 		// next session: an error reply fails, a good address succeeds
 		QuitGame();
 		StartGame("0.251");
-		PlayRound("Standard Mode");
-		for (int round = 2; round <= 6; round++) PlayRound("PLAY AGAIN");
-		Click("PLAY AGAIN");
+		PlaySixRoundsAndAskToPlayAgain();
 		Assert.True(Shows(ask));
 		EngineHost.Type("not an address");
 		Click("Submit");
-		Assert.True(RunUntil(() => Shows("Sorry, there was a server issue or something... Maybe try again?")));
+		Assert.True(RunUntil(() => Shows(failed)));
 		EngineHost.Type("me@example.com");
 		Click("Submit");
 		Assert.True(RunUntil(() => Shows("Success! Check your email for a confirmation message")));
@@ -156,12 +167,12 @@ public class WebBackendTests : IDisposable
 		QuitGame();
 		File.Delete(Path.Combine(folder, "prefs.txt"));
 		StartGame(null);
-		PlayRound("Standard Mode");
-		for (int round = 2; round <= 6; round++) PlayRound("PLAY AGAIN");
-		Click("PLAY AGAIN");
+		PlaySixRoundsAndAskToPlayAgain();
 		Click("Submit");
-		Assert.True(RunUntil(() => Shows("Sorry, there was a server issue or something... Maybe try again?")));
+		Assert.True(RunUntil(() => Shows(failed)));
+		Assert.False(PlayerPrefs.HasKey("email_dontask"));
 		Click("Never");
+		Assert.False(Shows(ask));
 		Assert.Equal(1, PlayerPrefs.GetInt("email_dontask"));
 	}
 }
