@@ -362,7 +362,8 @@ public static class GameScene
 		sun.AddComponent<MeshRenderer>().material = Mat("Sun", Color.white);
 		sun.AddComponent<LineRenderer>();
 		sunPivot.mSun = sun;
-		sunPivot.rotRate = 0.3f;
+		// degrees a second: five minutes to sunset, so the third stage, where clouds begin, comes while the sun is high
+		sunPivot.rotRate = 0.1f;
 		sunPivot.mBeginRotation = 45f;
 		sunPivot.sunDropAudio = Clip("sunDropAudio");
 		sunPivot.sunRiseAudio = Clip("sunRiseAudio");

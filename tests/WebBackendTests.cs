@@ -75,7 +75,6 @@ public class WebBackendTests : IDisposable
 	// and hint popups that come up on the way are closed), then asks to play again
 	void PlaySixRoundsAndAskToPlayAgain()
 	{
-		var sw = System.Diagnostics.Stopwatch.StartNew();
 		Click("Standard Mode");
 		for (int round = 1; round <= 6; round++)
 		{
@@ -90,9 +89,7 @@ public class WebBackendTests : IDisposable
 				return Shows("[" + next + "]") && !Shows("[Got it!]") && !Shows("[Next]");
 			}));
 			Click(next);
-			System.IO.File.AppendAllText("/tmp/h8trace.txt", round + ":" + sw.ElapsedMilliseconds + "ms\n");
 		}
-		System.IO.File.AppendAllText("/tmp/h8trace.txt", sw.ElapsedMilliseconds + "ms\n");
 	}
 
 	[Fact]
@@ -120,8 +117,9 @@ public class WebBackendTests : IDisposable
 	public void NewsIsListedWithItsImageAndOpensItsLinkOrShowsTheFailure()
 	{
 		StartGame("0.251");
-		var items = (List<NewsItem>)typeof(RaceTheSunHUD).GetField("mLoadedNewsItems", BindingFlags.NonPublic | BindingFlags.Instance)
-			.GetValue(UnityEngine.Object.FindObjectOfType(typeof(RaceTheSunHUD)));
+		// the HUD, on the player's object, is the news listener
+		LatestNewsListener hud = GameState.Instance().mPlayer.GetComponent<LatestNewsListener>();
+		var items = (List<NewsItem>)hud.GetType().GetField("mLoadedNewsItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hud);
 		Assert.True(RunUntil(() => Shows("Sunset patch") && items[0].texture != null));
 		Assert.True(Shows("Faster craft."));
 		Assert.Equal(32, items[0].texture.width);
@@ -139,7 +137,8 @@ public class WebBackendTests : IDisposable
 	[Fact]
 	public void EmailPopupAfterSixRoundsLaterNeverAndSubmit()
 	{
-		const string ask = "Register your email for Race The Sun news!";
+		// the popup's Submit button shows while it asks
+		const string ask = "[Submit]";
 		const string failed = "Sorry, there was a server issue or something... Maybe try again?";
 		// Later closes it for this session only
 		StartGame("0.251");
