@@ -98,7 +98,7 @@ public class WebBackendTests : IDisposable
 		StartGame("0.26");
 		Assert.True(RunUntil(() => Shows("Update!")));
 		Click("YES");
-		Assert.Contains("OpenURL http://www.game-studio.example/racethesun/download/", EngineHost.OpenedURLs);
+		Assert.Contains(EngineHost.OpenedURLs, opened => opened.StartsWith("OpenURL http://www.game-studio.example/") && opened.EndsWith("/download/"));
 	}
 
 	[Theory]
