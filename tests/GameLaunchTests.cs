@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 /// <summary>
 /// The game started as Host starts it (GameScene.Build), on its own PlayerPrefs file.
@@ -16,39 +17,13 @@ public class GameLaunchTests : IDisposable
 
 	void StartGame()
 	{
-		EngineHost.Reset();
-		string root = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(root, "Assets", "Resources"))) { root = Path.GetDirectoryName(root.TrimEnd('/')); }
-		EngineHost.ResourcesRoot = Path.Combine(root, "Assets", "Resources");
-		EngineHost.PlayerPrefsPath = prefsPath;
-		EngineHost.IsDebugBuild = false;
-		EngineHost.RegisterScene(GameScene.Build);
-		EngineHost.LoadScene();
-		// ObtaNo's connection (ports, registry) is one per process and is the ObtaNo tests' to use: with
-		// no appID, BMConnection's Start leaves it alone.
-		((ObtaNoAuthenticationModule)UnityEngine.Object.FindObjectOfType(typeof(ObtaNoAuthenticationModule))).appID = "";
+		LoadGame(prefsPath, false);
 		EngineHost.RunFrame();
 		firstGUI = EngineHost.LastGUI;
 		EngineHost.RunFrames(10);
 		// the demo build's warning comes first, then the update offer when a web backend answers a newer version
 		Click("OK");
-		for (int i = 0; i < 300 && !GameState.Instance().bFinishedVersionCheck; i++) { EngineHost.RunFrame(); }
-		EngineHost.RunFrames(10);
-		if (Shows("Update!")) { Click("NO"); }
-	}
-
-	void QuitGame()
-	{
-		if (!EngineHost.QuitRequested) { Application.Quit(); }
-		EngineHost.RunFrame();
-		EngineHost.Reset();
-	}
-
-	// a click, then frames for the HUD's 0.1 s input debounce to pass
-	static void Click(string text)
-	{
-		EngineHost.Click(text);
-		EngineHost.RunFrames(10);
+		DeclineUpdate();
 	}
 
 	// moves the HUD's focus up one control, then holds steering left for some frames
@@ -61,8 +36,6 @@ public class GameLaunchTests : IDisposable
 		EngineHost.RunFrames(frames);
 		EngineHost.SetAxis("Steering", 0f);
 	}
-
-	static bool Shows(string text) { return EngineHost.LastGUI.Contains(text); }
 
 	public void Dispose()
 	{

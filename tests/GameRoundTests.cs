@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 /// <summary>
 /// A round of the game started as Host starts it (GameScene.Build), on its own PlayerPrefs file, with a fixed
@@ -35,42 +36,15 @@ public class GameRoundTests : IDisposable
 
 	void StartGame(bool debugBuild = false)
 	{
-		EngineHost.Reset();
-		string root = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(root, "Assets", "Resources"))) { root = Path.GetDirectoryName(root.TrimEnd('/')); }
-		EngineHost.ResourcesRoot = Path.Combine(root, "Assets", "Resources");
-		EngineHost.PlayerPrefsPath = prefsPath;
-		EngineHost.IsDebugBuild = debugBuild;
 		UnityEngine.Random.seed = 1;
 		typeof(GameState).GetField("DateCode", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 100);
-		EngineHost.RegisterScene(GameScene.Build);
-		EngineHost.LoadScene();
-		// ObtaNo's connection is one per process and is the ObtaNo tests' to use
-		((ObtaNoAuthenticationModule)UnityEngine.Object.FindObjectOfType(typeof(ObtaNoAuthenticationModule))).appID = "";
+		LoadGame(prefsPath, debugBuild);
 		EngineHost.RunFrames(10);
 		Click("OK");
-		for (int i = 0; i < 300 && !GameState.Instance().bFinishedVersionCheck; i++) { EngineHost.RunFrame(); }
-		EngineHost.RunFrames(10);
-		if (Shows("Update!")) { Click("NO"); }
+		DeclineUpdate();
 		game = GameState.Instance();
 		player = game.mPlayer;
 	}
-
-	void QuitGame()
-	{
-		if (!EngineHost.QuitRequested) { Application.Quit(); }
-		EngineHost.RunFrame();
-		EngineHost.Reset();
-	}
-
-	// a click, then frames for the HUD's 0.1 s input debounce to pass
-	static void Click(string text)
-	{
-		EngineHost.Click(text);
-		EngineHost.RunFrames(10);
-	}
-
-	static bool Shows(string text) { return EngineHost.LastGUI.Contains(text); }
 
 	static void Until(Func<bool> condition, int maxFrames)
 	{

@@ -19,11 +19,9 @@ public class GameToolsTests : IDisposable
 
 	public GameToolsTests()
 	{
-		string root = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(root, "Assets", "Resources"))) { root = Path.GetDirectoryName(root.TrimEnd('/')); }
-		foreach (string file in Directory.GetFiles(Path.Combine(root, "Assets", "Resources"), "*", SearchOption.AllDirectories))
+		foreach (string file in Directory.GetFiles(GameRun.Resources, "*", SearchOption.AllDirectories))
 		{
-			string copy = Path.Combine(folder, Path.GetRelativePath(root, file));
+			string copy = Path.Combine(folder, "Assets", "Resources", Path.GetRelativePath(GameRun.Resources, file));
 			Directory.CreateDirectory(Path.GetDirectoryName(copy));
 			File.Copy(file, copy);
 		}

@@ -29,9 +29,7 @@ public class ObtaNoGame : IDisposable
 	public ObtaNoGame()
 	{
 		Registry.Start();
-		string root = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(root, "Assets", "Resources"))) { root = Path.GetDirectoryName(root.TrimEnd('/')); }
-		EngineHost.ResourcesRoot = Path.Combine(root, "Assets", "Resources");
+		EngineHost.ResourcesRoot = GameRun.Resources;
 		EngineHost.LogWritten += Log.Enqueue;
 		SettingsManager.SetRequiredVersion(new Version(1, 5, 0));
 

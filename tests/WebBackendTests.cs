@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 /// <summary>
 /// The game's calls to its studio's web backend (version check, news, email signup), with the backend's
@@ -25,16 +26,7 @@ public class WebBackendTests : IDisposable
 			+ "\"linkurl\":\"http://www.game-studio.example/patch\",\"imageurl\":\"http://news.game-studio.example/LatestNews/one.png\"}]");
 		if (version != null) server = WebBackend.Start(new[] { "--version", version, "--news", Path.Combine(folder, "news.json") });
 
-		EngineHost.Reset();
-		string root = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(root, "Assets", "Resources"))) { root = Path.GetDirectoryName(root.TrimEnd('/')); }
-		EngineHost.ResourcesRoot = Path.Combine(root, "Assets", "Resources");
-		EngineHost.PlayerPrefsPath = Path.Combine(folder, "prefs.txt");
-		EngineHost.IsDebugBuild = false;
-		EngineHost.RegisterScene(GameScene.Build);
-		EngineHost.LoadScene();
-		// ObtaNo's connection is the ObtaNo tests' to use: with no appID, BMConnection's Start leaves it alone.
-		((ObtaNoAuthenticationModule)UnityEngine.Object.FindObjectOfType(typeof(ObtaNoAuthenticationModule))).appID = "";
+		LoadGame(Path.Combine(folder, "prefs.txt"), false);
 		EngineHost.RunFrames(10);
 		// the demo build's warning comes first
 		Click("OK");
@@ -42,9 +34,7 @@ public class WebBackendTests : IDisposable
 
 	void QuitGame()
 	{
-		if (!EngineHost.QuitRequested) { Application.Quit(); }
-		EngineHost.RunFrame();
-		EngineHost.Reset();
+		GameRun.QuitGame();
 		server?.Close();
 		server = null;
 	}
@@ -54,14 +44,6 @@ public class WebBackendTests : IDisposable
 		QuitGame();
 		Directory.Delete(folder, true);
 	}
-
-	static void Click(string text)
-	{
-		EngineHost.Click(text);
-		EngineHost.RunFrames(10);
-	}
-
-	static bool Shows(string text) { return EngineHost.LastGUI.Contains(text); }
 
 	// runs frames while the backend's replies arrive in the background
 	static bool RunUntil(Func<bool> condition)
