@@ -54,7 +54,7 @@ public class Phone
 		registry = new TcpClient("registry.service.example", 8088);
 		registryStream = registry.GetStream();
 		WriteHandshake(registryStream);
-		ReadFrame(registryStream);
+		Frames.Read(registryStream);
 		new Thread(() => Read(registryStream, "registry")) { IsBackground = true }.Start();
 
 		BMRegistryInfo info = new BMRegistryInfo();
@@ -130,7 +130,7 @@ public class Phone
 			{
 				TcpClient client = listener.AcceptTcpClient();
 				NetworkStream stream = client.GetStream();
-				int version = new BMStream(ReadFrame(stream)).ReadInt();
+				int version = new BMStream(Frames.Read(stream)).ReadInt();
 				output.WriteLine("phone " + Id + ": game version " + (version >> 24 & 255) + "." + (version >> 16 & 255) + "." + (version & 65535));
 				WriteHandshake(stream);
 				game = client;
@@ -147,7 +147,7 @@ public class Phone
 		try
 		{
 			byte[] frame;
-			while ((frame = ReadFrame(stream)) != null)
+			while ((frame = Frames.Read(stream)) != null)
 			{
 				Packet packet = new BMStream(frame).ReadObject() as Packet;
 				BMInvoke invoke = packet.Message as BMInvoke;
@@ -180,28 +180,6 @@ public class Phone
 		List<string> buttons = new List<string>();
 		foreach (XmlElement element in document.SelectNodes("//*[@name]")) { buttons.Add(element.GetAttribute("name") + "=" + element.GetAttribute("handler") + (element.GetAttribute("hidden") == "true" ? "(hidden)" : "")); }
 		output.WriteLine("phone " + Id + ": layout " + chunk.SetId + " buttons " + string.Join(" ", buttons));
-	}
-
-	/// <summary>One length-prefixed frame, or null when the link ends (or sends a zero length).</summary>
-	static byte[] ReadFrame(Stream stream)
-	{
-		byte[] header = ReadExactly(stream, 4);
-		if (header == null) { return null; }
-		int length = new BMStream(header).ReadInt();
-		return length <= 0 ? null : ReadExactly(stream, length);
-	}
-
-	static byte[] ReadExactly(Stream stream, int count)
-	{
-		byte[] data = new byte[count];
-		int read = 0;
-		while (read < count)
-		{
-			int n = stream.Read(data, read, count - read);
-			if (n <= 0) { return null; }
-			read += n;
-		}
-		return data;
 	}
 
 	static void WriteHandshake(Stream stream)

@@ -101,7 +101,7 @@ public class Registry
 	{
 		try
 		{
-			BMStream handshake = new BMStream(ReadFrame(peer.stream));
+			BMStream handshake = new BMStream(Frames.Read(peer.stream));
 			int version = handshake.ReadInt();
 			log.WriteLine("registry: peer version " + (version >> 24 & 255) + "." + (version >> 16 & 255) + "." + (version & 65535));
 			BMStream answer = new BMStream(12);
@@ -112,7 +112,7 @@ public class Registry
 			lock (peers) { peers.Add(peer); }
 
 			byte[] frame;
-			while ((frame = ReadFrame(peer.stream)) != null)
+			while ((frame = Frames.Read(peer.stream)) != null)
 			{
 				Packet packet = new BMStream(frame).ReadObject() as Packet;
 				BMInvoke invoke = packet == null ? null : packet.Message as BMInvoke;
@@ -215,27 +215,5 @@ public class Registry
 		{
 			log.WriteLine("registry: could not call " + method + ": " + e.Message);
 		}
-	}
-
-	/// <summary>One length-prefixed frame, or null when the link ends (or sends a zero length).</summary>
-	static byte[] ReadFrame(Stream stream)
-	{
-		byte[] header = ReadExactly(stream, 4);
-		if (header == null) { return null; }
-		int length = new BMStream(header).ReadInt();
-		return length <= 0 ? null : ReadExactly(stream, length);
-	}
-
-	static byte[] ReadExactly(Stream stream, int count)
-	{
-		byte[] data = new byte[count];
-		int read = 0;
-		while (read < count)
-		{
-			int n = stream.Read(data, read, count - read);
-			if (n <= 0) { return null; }
-			read += n;
-		}
-		return data;
 	}
 }
