@@ -101,8 +101,10 @@ public class WebBackendTests : IDisposable
 		StartGame("0.251");
 		// the HUD, on the player's object, is the news listener
 		LatestNewsListener hud = GameState.Instance().mPlayer.GetComponent<LatestNewsListener>();
-		var items = (List<NewsItem>)hud.GetType().GetField("mLoadedNewsItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hud);
-		Assert.True(RunUntil(() => Shows("Sunset patch") && items[0].texture != null));
+		// the HUD takes a new list when the news arrives
+		Func<List<NewsItem>> loaded = () => (List<NewsItem>)hud.GetType().GetField("mLoadedNewsItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hud);
+		Assert.True(RunUntil(() => Shows("Sunset patch") && loaded()[0].texture != null));
+		List<NewsItem> items = loaded();
 		Assert.True(Shows("Faster craft."));
 		Assert.Equal(32, items[0].texture.width);
 		// a click inside the first item of the news area (mouse y counts from the bottom)
