@@ -527,7 +527,7 @@ namespace UnityEngine
 				if (kind != null) ready = w != null && w.GetType() == kind;
 				else if (w is WaitForFixedUpdate || w is WaitForEndOfFrame) ready = false;
 				else if (w is WaitForSeconds) ready = time >= co.resumeTime - 1e-6 && co.yieldFrame < frameCount;
-				else if (w is WWW www) ready = www.isDone;
+				else if (w is WWW www) ready = www.isDone && co.yieldFrame < frameCount;
 				else if (w is Coroutine inner) ready = inner.done;
 				else ready = co.yieldFrame < frameCount;
 				if (ready) Step(co);
