@@ -4,33 +4,10 @@ using UnityEngine;
 namespace ObtaNo.Devices {
 	
 	/// <summary>
-	/// A gyroscope reading: three doubles in x, y, z order, like AccelerationState.
+	/// A gyroscope reading: three doubles in x, y, z order, as AccelerationState writes them, under its
+	/// own class id.
 	/// </summary>
-	public class GyroState : BMExternalisable {
-		
-		public double x;
-		public double y;
-		public double z;
-		
-		public GyroState () {
-		}
-		
-		public void WriteExternal (BMStream output) {
-			output.WriteDouble (x);
-			output.WriteDouble (y);
-			output.WriteDouble (z);
-		}
-		
-		public void ReadExternal (BMStream input) {
-			x = input.ReadDouble ();
-			y = input.ReadDouble ();
-			z = input.ReadDouble ();
-		}
-		
-		public Vector3 ToVector3()
-		{
-			return new Vector3((float)x, (float)y, (float)z);
-		}
+	public class GyroState : AccelerationState {
 	}
 	
 	public delegate void GyroHandler(object sender, GyroState state);
