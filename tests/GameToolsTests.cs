@@ -7,7 +7,7 @@ using Xunit;
 /// <summary>
 /// The game's tools as Host starts them: the world editor (debug key E), the event collections and the game
 /// event editor (GameScene.BuildEventEditor). The tools write ./Assets/Resources/..., so each test runs in a
-/// temporary folder holding a copy of Assets/Resources.
+/// temporary folder holding a copy of the Assets/Resources the repository ships.
 /// </summary>
 [Collection("net")]
 public class GameToolsTests : IDisposable
@@ -21,7 +21,10 @@ public class GameToolsTests : IDisposable
 	{
 		foreach (string file in Directory.GetFiles(GameRun.Resources, "*", SearchOption.AllDirectories))
 		{
-			string copy = Path.Combine(folder, "Assets", "Resources", Path.GetRelativePath(GameRun.Resources, file));
+			string relative = Path.GetRelativePath(GameRun.Resources, file);
+			// what the repository ships: a world a world-editor run saved is left out
+			if (relative == Path.Combine("Worlds", "Basic.bytes")) { continue; }
+			string copy = Path.Combine(folder, "Assets", "Resources", relative);
 			Directory.CreateDirectory(Path.GetDirectoryName(copy));
 			File.Copy(file, copy);
 		}

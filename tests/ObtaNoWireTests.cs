@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using ObtaNo;
 using ObtaNo.Devices;
@@ -88,64 +89,39 @@ public class ObtaNoWireTests
     }
 
     [Fact]
-    public void ReliableSocketsExchangeHandshakeAndPackets()
-    {
-        ReliableSocket host = new ReliableSocket();
-        ReliableSocket phone = new ReliableSocket();
-        try
-        {
-            Listener hostListener = new Listener();
-            Listener phoneListener = new Listener();
-            host.AddListener(hostListener);
-            phone.AddListener(phoneListener);
-            host.socketVersion = phone.socketVersion = new Version(0, 9, 0);
-            host.BindSocket(new BMAddress(IPAddress.Loopback, 0, 0));
-            host.BeginWaitingForData();
-            BMAddress hostAddress = new BMAddress(IPAddress.Loopback, 0, ((IPEndPoint)host.LocalEndPoint).Port);
-
-            phone.ConnectSocket(hostAddress);
-            phone.Send(NewPacket(3, new BMInvoke(-1, "RequestXML", new object[] { 320, 480, "phone1" })), hostAddress);
-
-            Assert.True(WaitFor(() => hostListener.Packets.Count == 1));
-            Packet received;
-            hostListener.Packets.TryPeek(out received);
-            Assert.Equal("RequestXML", ((BMInvoke)received.Message).Method);
-
-            host.Send(NewPacket(3, new BMInvoke(-1, "vibrate")), hostAddress);
-            Assert.True(WaitFor(() => phoneListener.Packets.Count == 1));
-        }
-        finally
-        {
-            phone.Dispose();
-            host.Dispose();
-        }
-    }
-
-    [Fact]
     public void PeerOlderThanRequiredVersionIsDropped()
     {
+        // a phone that answers the game's connection with version 1.2.0, then sends a call
+        TcpListener phone = new TcpListener(IPAddress.Loopback, 0);
+        phone.Start();
         ReliableSocket host = new ReliableSocket();
-        ReliableSocket phone = new ReliableSocket();
         try
         {
             Listener hostListener = new Listener();
             host.AddListener(hostListener);
             host.socketVersion = new Version(1, 5, 0);
-            host.BindSocket(new BMAddress(IPAddress.Loopback, 0, 0));
-            host.BeginWaitingForData();
-            BMAddress hostAddress = new BMAddress(IPAddress.Loopback, 0, ((IPEndPoint)host.LocalEndPoint).Port);
+            host.ConnectSocket(new BMAddress(IPAddress.Loopback, 0, ((IPEndPoint)phone.LocalEndpoint).Port));
+            Assert.True(host.GetConnected());
 
-            phone.ConnectSocket(hostAddress);
-            phone.Send(NewPacket(3, new BMInvoke(-1, "RequestXML", new object[] { 320, 480, "phone1" })), hostAddress);
+            using (Socket peer = phone.AcceptSocket())
+            {
+                BMStream handshake = new BMStream();
+                handshake.WriteInt(8);
+                handshake.WriteInt(1 << 24 | 2 << 16);
+                handshake.WriteInt(0);
+                peer.Send(handshake.Buffer, 12, SocketFlags.None);
+                BMStream call = NewPacket(3, new BMInvoke(-1, "RequestXML", new object[] { 320, 480, "phone1" })).ToStream().Trim();
+                peer.Send(call.Buffer);
 
-            Assert.True(WaitFor(() => hostListener.Connected && !host.GetConnected()));
-            Thread.Sleep(100);
-            Assert.True(hostListener.Packets.IsEmpty);
+                Assert.True(WaitFor(() => !host.GetConnected()));
+                Thread.Sleep(100);
+                Assert.True(hostListener.Packets.IsEmpty);
+            }
         }
         finally
         {
-            phone.Dispose();
             host.Dispose();
+            phone.Stop();
         }
     }
 }

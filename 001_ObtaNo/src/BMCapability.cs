@@ -3,9 +3,4 @@
 /// </summary>
 public enum BMCapability
 {
-    ACCELEROMETER = 0,
-    TOUCH = 1,
-    VIBRATE = 2,
-    GYRO = 3,
-    ORIENTATION = 4
 }

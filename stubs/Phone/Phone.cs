@@ -1,4 +1,4 @@
-// Stand-in for a phone running the ObtaNo controller app, a device that is not rebuilt (shared/PROTOCOL.md).
+// Stand-in for a phone running the ObtaNo controller app, a device that is not rebuilt.
 // It listens on its TCP port, registers with the registry, answers the game's handshake as version 1.5.0
 // and asks for its layout (RequestXML); it prints the layouts (and the buttons in them) and every call the
 // game or the registry makes, and sends what it is told: a call "NAME args..." (a button is "onAction down"),

@@ -1,4 +1,4 @@
-// Part of the stand-ins for ObtaNo's registry and phone (shared/PROTOCOL.md): reads the TCP frames both
+// Part of the stand-ins for ObtaNo's registry and phone: reads the TCP frames both
 // speak, an int32 length and the payload.
 using System.IO;
 using ObtaNo.IO;

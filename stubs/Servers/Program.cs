@@ -1,4 +1,4 @@
-// Stand-in for the outside servers the SDK and the game call (shared/DESIGN.md): ObtaNo's registry
+// Stand-in for the outside servers the SDK and the game call: ObtaNo's registry
 // (Registry.cs) and the studio's web backend (WebBackend.cs). Runs until stopped.
 using System;
 using System.Threading;

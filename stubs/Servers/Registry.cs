@@ -1,4 +1,4 @@
-// Stand-in for ObtaNo's registry server, which is not rebuilt (shared/PROTOCOL.md). On 127.0.0.1:8088 it
+// Stand-in for ObtaNo's registry server, which is not rebuilt. On 127.0.0.1:8088 it
 // answers the handshake and the registry calls (register, update, setVisible, remove), gives each game
 // that registers a slot, offers each phone that registers to the visible games (deviceConnectRequested)
 // and tells the games when a phone goes (onKillEvent). On port 8080 /bmregistry/BMVerify stands for the

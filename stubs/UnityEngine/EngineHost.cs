@@ -51,7 +51,6 @@ namespace UnityEngine
 		public static void SetAxis(string name, float value) { lock (Input.gate) Input.axes[name] = value; }
 		public static void SetMouse(float x, float y) { Input.mousePosition = new Vector3(x, y, 0); }
 		public static void PressMouse(int button) { Input.Press(Input.mousePressed, button); }
-		public static void HoldMouse(int button, bool held) { Input.Hold(Input.mouseHeld, Input.mousePressed, button, held); }
 		public static void Click(string textOrTextureName) { GUI.pendingClick = textOrTextureName; }
 		public static void Type(string text, int field = 0) { GUI.pendingText = text; GUI.pendingTextField = field; }
 		public static void Slide(int slider, float value) { GUI.pendingSliderIndex = slider; GUI.pendingSlider = value; }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 using ObtaNo.IO;
 using ObtaNo.Util.Logging;
@@ -15,28 +14,7 @@ namespace ObtaNo {
             reliability = ConnectionReliability.RELIABLE_ORDERED;
         }
 		
-		/// <summary>
-		/// Raised with a set's id and its bytes once every chunk of the set has arrived.
-		/// </summary>
-		public event Action<string, byte[]> BytesReceived;
-
-		private Dictionary<string, byte[]> sets = new Dictionary<string, byte[]>();
-		private Dictionary<string, int> received = new Dictionary<string, int>();
-
 		public override void ReadPacket (Packet packet) {
-			BMByteChunk chunk = (BMByteChunk)packet.Message;
-			if (!sets.ContainsKey(chunk.SetId)) {
-				sets[chunk.SetId] = new byte[chunk.TotalSize];
-				received[chunk.SetId] = 0;
-			}
-			Array.Copy(chunk.Bytes, 0, sets[chunk.SetId], chunk.StartByte, chunk.Bytes.Length);
-			received[chunk.SetId] += chunk.Bytes.Length;
-			if (received[chunk.SetId] >= chunk.TotalSize) {
-				byte[] bytes = sets[chunk.SetId];
-				sets.Remove(chunk.SetId);
-				received.Remove(chunk.SetId);
-				if (BytesReceived != null) BytesReceived(chunk.SetId, bytes);
-			}
 		}
 
         /// <summary>

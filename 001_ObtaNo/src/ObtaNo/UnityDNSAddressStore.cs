@@ -47,11 +47,6 @@ public class UnityDNSAddressStore:ObtaNo.IDNSAddressStore {
 	}
 	
 	public void removeAddress(IPAddress address){
-		if(!addresses.Remove(address.ToString())) return;
-		
-		TextWriter textWriter = new StringWriter();
-		xsl.Serialize(textWriter, addresses);
-		PlayerPrefs.SetString("DNSAddresses", textWriter.ToString());
 	}
 	
 	/// <summary>

@@ -135,7 +135,6 @@ namespace ObtaNo.Devices
 		}
 		
 		public void SocketConnected(BMSocket socket, bool connected) {
-			OnSocketConnected(socket, connected);
 		}
 		
 		public virtual void OnSocketConnected(BMSocket socket, bool connected) {

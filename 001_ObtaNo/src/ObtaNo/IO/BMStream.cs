@@ -201,14 +201,10 @@ namespace ObtaNo.IO
 
         public void WriteBytes(byte[] bytes, int offset)
         {
-            WriteBytes(bytes, offset, bytes.Length - offset);
         }
 
         public void WriteBytes(byte[] bytes, int offset, int length)
         {
-            byte[] part = new byte[length];
-            Array.Copy(bytes, offset, part, 0, length);
-            Write(part);
         }
 
         public void WriteDouble(double Value)
@@ -228,7 +224,6 @@ namespace ObtaNo.IO
 
         public void WriteMultiByte(string Value, string Encoding)
         {
-            Write(System.Text.Encoding.GetEncoding(Encoding).GetBytes(Value));
         }
 
         public void WriteUnsignedInt(uint Value)
@@ -245,7 +240,6 @@ namespace ObtaNo.IO
 
         public void WriteUTFBytes(string Value)
         {
-            Write(stringEncoder.GetBytes(Value));
         }
 
         public void WriteObject(object Value)

@@ -100,10 +100,6 @@ namespace ObtaNo.IO
 
         public void WaitForData()
         {
-            foreach (BMSocket socket in sockets.Values)
-            {
-                socket.WaitForData();
-            }
         }
 
         public void BeginWaitingForData()

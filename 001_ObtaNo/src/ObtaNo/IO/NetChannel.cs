@@ -184,13 +184,11 @@ namespace ObtaNo.IO
             }
         }
         /// <summary>
-        /// Read the header WriteHeader puts on a packet (channel, then sequence) and keep its sequence
+        /// Read a packet... currently does nothing
         /// </summary>
         /// <param name="stream"></param>
         protected void ReadHeader(BMStream stream)
         {
-            stream.ReadInt();
-            remoteSequence = stream.ReadInt();
         }
 
         /**

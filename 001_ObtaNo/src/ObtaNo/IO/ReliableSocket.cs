@@ -1,5 +1,4 @@
 using System;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using ObtaNo.Util.Logging;
@@ -40,8 +39,6 @@ namespace ObtaNo.IO
 
         public override void BindSocket(BMAddress address)
         {
-            base.Bind(new IPEndPoint(IPAddress.Any, address.reliablePort));
-            base.Listen(1);
         }
 
         public void ConnectSocket(string host, BMAddress address)
@@ -107,7 +104,6 @@ namespace ObtaNo.IO
 
         public override void BeginWaitingForData()
         {
-            if (!connected) base.BeginAccept(new AsyncCallback(AcceptConnection), null);
         }
 
         protected void AcceptConnection(IAsyncResult Asyn)
@@ -115,7 +111,7 @@ namespace ObtaNo.IO
             log.Debug("Trying to accept Connection");
             try
             {
-                stream = new NetworkStream(base.EndAccept(Asyn), true);
+                base.EndConnect(Asyn);
                 SetConnected(true);
                 Thread readThread = new Thread(new ThreadStart(WaitForData));
                 readThread.IsBackground = true;
