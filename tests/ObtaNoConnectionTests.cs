@@ -125,6 +125,14 @@ public class ObtaNoConnectionTests
 		Color slot = BMSlotDisplay.GetSlotColor(host.slotID);
 		game.Until(() => BMSlotDisplay.Instance.CurrentSlotColor.r == slot.r && BMSlotDisplay.Instance.CurrentSlotColor.g == slot.g
 			&& BMSlotDisplay.Instance.CurrentSlotColor.b == slot.b);
+
+		// the registry goes away and comes back (once it has refused the licence check): the game connects and
+		// registers again
+		game.Until(() => !game.Connection.GetComponent<ObtaNoAuthenticationModule>().IsAppVerified);
+		game.Registry.Stop();
+		game.Until(() => game.Registry.Hosts().Count == 0);
+		game.Registry.Start();
+		game.Until(() => game.Registry.Hosts().Count == 1);
 	}
 
 	[Fact]

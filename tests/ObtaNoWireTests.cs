@@ -88,10 +88,13 @@ public class ObtaNoWireTests
         Assert.Equal(new[] { 0.25, -0.5, 1.0 }, new[] { backTilt.x, backTilt.y, backTilt.z });
     }
 
-    [Fact]
-    public void PeerOlderThanRequiredVersionIsDropped()
+    /// <summary>
+    /// The game's socket (required version 1.5.0) connected, as the program connects it, to a phone that answers
+    /// with version 1.minor.0 and sends the bytes given, then closes when asked to; returns what reached the game
+    /// once it has dropped the link.
+    /// </summary>
+    private static Listener PhoneSends(int minor, byte[] bytes, bool close)
     {
-        // a phone that answers the game's connection with version 1.2.0, then sends a call
         TcpListener phone = new TcpListener(IPAddress.Loopback, 0);
         phone.Start();
         ReliableSocket host = new ReliableSocket();
@@ -107,15 +110,15 @@ public class ObtaNoWireTests
             {
                 BMStream handshake = new BMStream();
                 handshake.WriteInt(8);
-                handshake.WriteInt(1 << 24 | 2 << 16);
+                handshake.WriteInt(1 << 24 | minor << 16);
                 handshake.WriteInt(0);
                 peer.Send(handshake.Buffer, 12, SocketFlags.None);
-                BMStream call = NewPacket(3, new BMInvoke(-1, "RequestXML", new object[] { 320, 480, "phone1" })).ToStream().Trim();
-                peer.Send(call.Buffer);
+                peer.Send(bytes);
+                if (close) { peer.Shutdown(SocketShutdown.Send); }
 
                 Assert.True(WaitFor(() => !host.GetConnected()));
                 Thread.Sleep(100);
-                Assert.True(hostListener.Packets.IsEmpty);
+                return hostListener;
             }
         }
         finally
@@ -123,5 +126,24 @@ public class ObtaNoWireTests
             host.Dispose();
             phone.Stop();
         }
+    }
+
+    static byte[] RequestXML() { return NewPacket(3, new BMInvoke(-1, "RequestXML", new object[] { 320, 480, "phone1" })).ToStream().Trim().Buffer; }
+
+    [Fact]
+    public void PeerOlderThanRequiredVersionIsDropped()
+    {
+        Assert.True(PhoneSends(2, RequestXML(), false).Packets.IsEmpty);
+    }
+
+    [Fact]
+    public void CallCutShortByThePhoneClosingIsNotDelivered()
+    {
+        // the frame announces 10 bytes more than the phone sends before it closes
+        byte[] call = RequestXML();
+        BMStream length = new BMStream();
+        length.WriteInt(call.Length - 4 + 10);
+        Array.Copy(length.Buffer, call, 4);
+        Assert.True(PhoneSends(5, call, true).Packets.IsEmpty);
     }
 }

@@ -18,12 +18,12 @@ namespace ObtaNo
 		public static IDNSAddressStore addressStore;
 		
 		/// <summary>
-		/// Addresses of the loopback host entry are added to the store when one is set, and the
+		/// Addresses of this machine's host entry are added to the store when one is set, and the
 		/// stored list, including ones from earlier runs, is returned instead of the live one.
 		/// </summary>
 		public static IPAddress[] GetIPAddressList()
 		{
-			IPHostEntry hostEntry = Dns.GetHostEntry(IPAddress.Loopback);
+			IPHostEntry hostEntry = Dns.GetHostEntry(Dns.GetHostName());
 			IPAddress[] ipAddresses = hostEntry.AddressList;
 			
 			log.Debug("Hostname: {0}", hostEntry.HostName);

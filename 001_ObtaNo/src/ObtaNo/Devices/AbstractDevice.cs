@@ -79,12 +79,13 @@ namespace ObtaNo.Devices
 		
         /// <summary>
         /// A channel with the same number replaces the earlier one; the new channel takes the
-        /// device's current state.
+        /// device's connection and current state.
         /// </summary>
         public void AddChannel(NetChannel channel)
         {
 			channel.Device = this;
 			netChannels[channel.Channel] = channel;
+			channel.Connection = connection;
             channel.connectionState = GetConnectionState();
         }
 

@@ -18,6 +18,7 @@ namespace ObtaNo.Devices
 		private static ILogger log = LoggerFactory.GetLogger ("DeviceStore");
 		
 		private static IDeviceStore instance;
+		private static readonly object instanceLock = new object ();
 		
 		/// <summary>
 		/// Outer table maps DeviceType to a synchronized inner table of id to device; compound
@@ -36,13 +37,15 @@ namespace ObtaNo.Devices
 		/// </summary>
 		public static IDeviceStore GetInstance ()
 		{
-			if (instance == null) {
-				IDeviceStore d = new DeviceStore ();
-				instance = d;
-				return d;
-			} else {
-				
-				return instance;
+			lock (instanceLock) {
+				if (instance == null) {
+					IDeviceStore d = new DeviceStore ();
+					instance = d;
+					return d;
+				} else {
+					
+					return instance;
+				}
 			}
 		}
 	
@@ -296,24 +299,25 @@ namespace ObtaNo.Devices
 		}
 	
 		/// <summary>
-		/// Disposes every device, then sets the table and the shared instance to null; GetInstance
-		/// afterwards creates a new store.
+		/// Disposes every device and empties the table under the outer lock, then sets the shared
+		/// instance to null; GetInstance afterwards creates a new store.
 		/// </summary>
 		public void Clear ()
 		{
-			foreach (Hashtable idMap in devices.Values) {
-				
-				IDictionaryEnumerator t = idMap.GetEnumerator ();
-				while (t.MoveNext()) {
-					BMDevice dev = (BMDevice)t.Value;
-					dev.Dispose ();
+			lock (devices.SyncRoot) {
+				foreach (Hashtable idMap in devices.Values) {
+					
+					IDictionaryEnumerator t = idMap.GetEnumerator ();
+					while (t.MoveNext()) {
+						BMDevice dev = (BMDevice)t.Value;
+						dev.Dispose ();
+					}
+					
+					idMap.Clear ();
 				}
 				
-				idMap.Clear ();
+				devices.Clear ();
 			}
-			
-			devices.Clear ();
-			devices = null;
 			instance = null;
 		}
 	
@@ -323,9 +327,11 @@ namespace ObtaNo.Devices
 		public int Size ()
 		{
 			int size = 0;
-			foreach (Hashtable idMap in devices.Values) {
-				
-				size += idMap.Count;
+			lock (devices.SyncRoot) {
+				foreach (Hashtable idMap in devices.Values) {
+					
+					size += idMap.Count;
+				}
 			}
 			return size;
 		}

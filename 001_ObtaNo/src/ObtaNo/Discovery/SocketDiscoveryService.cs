@@ -29,6 +29,7 @@ namespace ObtaNo.Discovery
 
 		protected override void StartAliveTimer()
 		{
+			base.StartAliveTimer();
 		}
 
 		public override void StartDiscovery()
@@ -68,7 +69,7 @@ namespace ObtaNo.Discovery
 
 		protected override void CheckAlive(object sender, System.Timers.ElapsedEventArgs e)
 		{
-            if ( !socket.Connected && !closing)
+            if ( !socket.GetConnected() && !closing)
 			{
 				logger.Warn("RESTARTING SOCKET CONNECTION FOR DISCOVERY");
 				StopDiscovery();
@@ -123,6 +124,7 @@ namespace ObtaNo.Discovery
 				catch (Exception e)
 				{
 					logger.Error(e.Message + " " + e.StackTrace);
+					return;
 				}
 				socket.SendOnSocket(p, RegistryServiceAddress);
 			}
@@ -154,7 +156,8 @@ namespace ObtaNo.Discovery
 				}
 				catch (Exception e)
 				{
-					logger.Debug(e.Message + " " + e.StackTrace);
+					logger.Error(e.Message + " " + e.StackTrace);
+					return;
 				}
 				socket.SendOnSocket(p, RegistryServiceAddress);
 			}

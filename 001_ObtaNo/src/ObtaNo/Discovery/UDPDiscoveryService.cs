@@ -34,7 +34,6 @@ namespace ObtaNo.Discovery
 		public UDPDiscoveryService(int unreliableSocket, int reliableSocket)
 			: this(unreliableSocket, reliableSocket, false)
 		{
-			Init();
 		}
 
 		// constructor that starts the UDP discovery (and with an option to start the ping timer)
@@ -43,7 +42,7 @@ namespace ObtaNo.Discovery
 			Init();
 			this.unreliableSocket = unreliableSocket;
 			this.reliableSocket = reliableSocket;
-			broadcastAddress = new BMAddress(IPAddress.Broadcast, reliableSocket, unreliableSocket);
+			broadcastAddress = new BMAddress(IPAddress.Broadcast, unreliableSocket, reliableSocket);
 			if (sendPings)
 			{
 				StartPingTimer();
@@ -60,6 +59,10 @@ namespace ObtaNo.Discovery
 		{
 			// We're going to send a Ping every couple seconds so everyone else knows we're still 
 			// "alive" and streaming to this point.
+			if (pingListTimer != null)
+			{
+				pingListTimer.Dispose();
+			}
 			pingListTimer = new Timer(
 					 new TimerCallback(SendPings),
 					 null,
@@ -70,8 +73,9 @@ namespace ObtaNo.Discovery
 		public void SendPings(object stateinfo)
 		{
 			BMDevice device = DeviceManager.GetInstance().LocalDevice;
+			BMBroadcastSocket socket = broadcastSocket;
 
-			if (device != null && device.GetVisible())
+			if (device != null && device.GetVisible() && socket != null)
 			{
 				Packet p = new Packet();
 				p.PacketType = PacketType.PING;
@@ -84,7 +88,7 @@ namespace ObtaNo.Discovery
 					new BMAddress("0.0.0.0", 9051, 9050)
 				);
 
-				broadcastSocket.Send(p, broadcastAddress);
+				socket.Send(p, broadcastAddress);
 			}
 		}
 

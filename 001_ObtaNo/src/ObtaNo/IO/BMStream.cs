@@ -155,6 +155,7 @@ namespace ObtaNo.IO
                 catch (Exception e)
                 {
                     log.Error("Problem reading instance of object from stream: {0}, [{1}], {2}", new object[] { e.Message, instance, type });
+                    throw;
                 }
                 return instance;
             }

@@ -112,7 +112,7 @@ namespace ObtaNo.IO
             }
             else
             {
-                log.Warn("Dropping Late Packet, {0} - {1}: {2}", packet.Sequence, remoteSequence, Device.GetDeviceName());
+                log.Warn("Dropping Late Packet, {0} - {1}: {2}", packet.Sequence, remoteSequence, d.GetDeviceName());
             }
 
         }
@@ -209,6 +209,10 @@ namespace ObtaNo.IO
         public void Dispose()
         {
             netInterface = null;
+            if (setMessenger)
+            {
+                ums.InternalMessage -= new BMInternalMessageEvent(HandleInternalMessage);
+            }
         }
 
         /// <summary>

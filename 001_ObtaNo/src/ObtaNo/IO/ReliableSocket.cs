@@ -112,6 +112,7 @@ namespace ObtaNo.IO
             try
             {
                 base.EndConnect(Asyn);
+                stream = new NetworkStream(this, false);
                 SetConnected(true);
                 Thread readThread = new Thread(new ThreadStart(WaitForData));
                 readThread.IsBackground = true;
@@ -190,6 +191,7 @@ namespace ObtaNo.IO
                                     int read = stream.Read(data, bytesRead, data.Length - bytesRead);
                                     if (read == 0)
                                     {
+                                        bytesRead = -1;
                                         break;
                                     }
                                     bytesRead += read;

@@ -38,11 +38,12 @@ namespace ObtaNo.IO
         {
             try
             {
+                object invokeTarget = target;
                 if (isBMConnectionMethod(invocation.Method))
                 {
-                    target = BMConnection.getInstance();
+                    invokeTarget = BMConnection.getInstance();
                 }
-                return target.GetType().InvokeMember(resultMethod, BindingFlags.InvokeMethod, null, target, invocation.Params);
+                return invokeTarget.GetType().InvokeMember(resultMethod, BindingFlags.InvokeMethod, null, invokeTarget, invocation.Params);
             }
             catch (Exception e)
             {

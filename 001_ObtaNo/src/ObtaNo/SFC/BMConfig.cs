@@ -28,9 +28,16 @@ namespace ObtaNo.SFC {
 			UnityEngine.WWW www = new UnityEngine.WWW(UnityEngine.Application.dataPath + "/BMConfig.config");
 			yield return www;
 			if(string.IsNullOrEmpty(www.error)) { 
-				string[] values = www.text.Split('=');
 				settings = new Dictionary<string, string>();
-				settings[values[0].Trim()] = values[1].Trim();
+				foreach(string line in www.text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)) {
+					string[] values = line.Split('=');
+					if(values.Length != 2) {
+						UnityEngine.Debug.LogError("Failed to parse BMConfig.config");
+						settings = null;
+						yield break;
+					}
+					settings[values[0].Trim()] = values[1].Trim();
+				}
 				UnityEngine.Debug.Log("got the values");
 			} else {
 				UnityEngine.Debug.Log(www.error);
