@@ -154,6 +154,37 @@ public class GameToolsTests : IDisposable
 		Assert.Equal(5f, loaded.lifetime);
 	}
 
+	[Fact]
+	public void MoveEventEndsOnItsTargetAndEachDropStartsFromRest()
+	{
+		Start(() => new GameObject("Crate").transform.position = new Vector3(0f, 10f, 0f));
+		GameObject crate = GameObject.Find("Crate");
+		GameEventsCollection collection = GameEventsCollection.CreateContainerInstance();
+		GameEventGroup group = collection.eventGroups[0];
+		GE_MoveObject move = (GE_MoveObject)collection.CreateEvent(typeof(GE_MoveObject), group);
+		move.eventID = "Move";
+		move.objectToMove = new GameObjectLink(GameObjectType.NamedObject, "Crate");
+		move.moveParms.offset = new Vector3Serialized { x = 4f, y = 10f };
+		move.moveParms.Interpolate_Time = 0.5f;
+		GE_DropObject drop = (GE_DropObject)collection.CreateEvent(typeof(GE_DropObject), group);
+		drop.eventID = "Drop";
+		drop.objectToDrop = new GameObjectLink(GameObjectType.NamedObject, "Crate");
+		GameEventStateManager events = GameEventStateManager.Instance();
+		events.eventCollection = collection;
+
+		Assert.True(events.ExecuteEvent(group.groupName, "Move"));
+		EngineHost.RunFrames(60);
+		Assert.Equal(new Vector3(4f, 10f, 0f), crate.transform.position);
+
+		events.ExecuteEvent(group.groupName, "Drop");
+		EngineHost.RunFrames(120);
+		Assert.True(crate.transform.position.y <= 0f);
+		crate.transform.position = new Vector3(4f, 10f, 0f);
+		events.ExecuteEvent(group.groupName, "Drop");
+		EngineHost.RunFrames(2);
+		Assert.True(crate.transform.position.y > 9.9f);
+	}
+
 	static void Click(string text)
 	{
 		EngineHost.Click(text);
@@ -191,11 +222,17 @@ public class GameToolsTests : IDisposable
 
 		Click("New");
 		Assert.DoesNotContain("[Shakes (2) ]", EngineHost.LastGUI);
+		// a group selected in the new collection is not the loaded one's
+		Click("Add");
 		Click("Load");
+		Assert.Contains("Select An EventGroup:", EngineHost.LastGUI);
 		Click("Shakes (2)");
 		Assert.Contains("[Big (GE_CameraShake)]", EngineHost.LastGUI);
 		Assert.Contains("[Boom (GE_Spawn)]", EngineHost.LastGUI);
 		GameEventsCollection loaded = ((GameEventEditorHost)UnityEngine.Object.FindObjectOfType(typeof(GameEventEditorHost))).editor.eventContainer;
+		Assert.Equal("Unnamed Group:;Shakes:Big (GE_CameraShake),Boom (GE_Spawn)", Outline(loaded));
+		// a move past the end of its own group moves nothing
+		loaded.RelocateEvent(loaded.FindEvent("Shakes", "Big"), loaded.FindGroup("Shakes"), loaded.FindGroup("Shakes"), 2);
 		Assert.Equal("Unnamed Group:;Shakes:Big (GE_CameraShake),Boom (GE_Spawn)", Outline(loaded));
 		Assert.Equal(5, ((GE_CameraShake)loaded.FindEvent("Shakes", "Big")).numShakes);
 		GE_Spawn spawn = (GE_Spawn)loaded.FindEvent("Shakes", "Boom");

@@ -19,7 +19,7 @@ public class Bot : MonoBehaviour
 		Vector3 thrust = rocket.transform.up;
 		// Angle of the craft's up vector measured from world up: 0 when upright, positive when
 		// tilted left, reaching ±180 upside down.
-		rocketAngle = Mathf.Atan2(thrust.y, thrust.x) * Mathf.Rad2Deg - 90;
+		rocketAngle = Mathf.DeltaAngle(0, Mathf.Atan2(thrust.y, thrust.x) * Mathf.Rad2Deg - 90);
 
 		Vector3 polarDistance = target.position - rocket.transform.position;
 		float targetAngle = Mathf.Atan2(polarDistance.y, polarDistance.x) * Mathf.Rad2Deg - 90;

@@ -240,6 +240,7 @@ public class GameEventEditor : ScriptableObject
                                 {
                                     eventContainer.DeleteEventGroup(selectedEventGroup);
                                     selectedEventGroup = null;
+                                    GUILayout.EndHorizontal();
                                     break; // <---------------- We're modifying the array we're iterating through, so we'll just get out of here!
                                 }
                                 GUILayout.Space(50);
@@ -281,6 +282,7 @@ public class GameEventEditor : ScriptableObject
                                                 eventContainer.RelocateEvent(eventItem, selectedEventGroup, selectedEventGroup, idx - 1);
                                                 // RelocateEvent removes and then reinserts into
                                                 // group.events, which makes the enumerator invalid.
+                                                GUILayout.EndHorizontal();
                                                 break;
                                             }
                                         }
@@ -289,6 +291,7 @@ public class GameEventEditor : ScriptableObject
                                             if (GUILayout.Button("v"))
                                             {
                                                 eventContainer.RelocateEvent(eventItem, selectedEventGroup, selectedEventGroup, idx + 1);
+                                                GUILayout.EndHorizontal();
                                                 break;
                                             }
                                         }
@@ -297,6 +300,7 @@ public class GameEventEditor : ScriptableObject
                                         {
                                             eventContainer.DeleteEvent(selectedEventGroup, eventItem);
                                             selectedEvent = null;
+                                            GUILayout.EndHorizontal();
                                             break;
                                         }
                                         GUILayout.FlexibleSpace();
@@ -345,7 +349,7 @@ public class GameEventEditor : ScriptableObject
         Debug.Log("Saved File: " + filename + " time: " + Time.realtimeSinceStartup);
     }
     /// <summary>
-    /// On failure, the current collection is kept and an error is logged.
+    /// On failure, the current collection and selection are kept and an error is logged.
     /// </summary>
     public void Load(string filename)
     {
@@ -353,6 +357,8 @@ public class GameEventEditor : ScriptableObject
         if (loadData != null)
         {
             eventContainer = loadData.mEventsCollection;
+            selectedEvent = null;
+            selectedEventGroup = null;
             Debug.Log("Loaded File: " + filename + " at time: " + Time.realtimeSinceStartup);
         }
         else
@@ -361,17 +367,16 @@ public class GameEventEditor : ScriptableObject
         }
     }
 
-    /// <summary>
-    /// The scroll position is passed as Vector2.zero every frame and never kept, so this list
-    /// always shows from the top and can't stay scrolled.
-    /// </summary>
+    static Vector2              objectRefSliderPos = Vector2.zero;
+    static Vector2              audioRefSliderPos = Vector2.zero;
+
     public static void DoGUIObjectRef(string title, ref SpawnableObjectReference objRef)
     {
         GUILayout.Label(title);
 
         SpawnableRef[] refs = GameState.Instance().mAssetLibrary.mSpawnables;
 
-        GUILayout.BeginScrollView(Vector2.zero, GUILayout.Height(200));
+        objectRefSliderPos = GUILayout.BeginScrollView(objectRefSliderPos, GUILayout.Height(200));
         {
             GUILayout.BeginVertical();
 
@@ -399,7 +404,7 @@ public class GameEventEditor : ScriptableObject
 
         AudioRef[] refs = GameState.Instance().mAssetLibrary.mAudioClips;
 
-        GUILayout.BeginScrollView(Vector2.zero, GUILayout.Height(200));
+        audioRefSliderPos = GUILayout.BeginScrollView(audioRefSliderPos, GUILayout.Height(200));
         {
             GUILayout.BeginVertical();
 

@@ -14,6 +14,8 @@ public class DropObjectHelper : MonoBehaviour
 
     public void DoDrop(GE_DropObject parameters)
     {
+        // Each drop starts from rest unless it inherits its parent's velocity.
+        mVelocity = Vector3.zero;
         // Do we need to inheret velocity from our parent?
         if (parameters.addParentVelocityFactor > 0.0f && transform.parent)
         {

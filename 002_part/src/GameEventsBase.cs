@@ -53,15 +53,16 @@ public class GameEventsCollection
     }
 
     /// <summary>
-    /// When the checks fail, an error is logged but the code still runs on, so Remove and Insert
-    /// can then throw. For moves inside one group, the target index counts positions after the
-    /// event has been removed.
+    /// When the checks fail, an error is logged and nothing is moved. For moves inside one group,
+    /// the target index counts positions after the event has been removed.
     /// </summary>
     public void RelocateEvent(GameEventBase theEvent, GameEventGroup sourceGroup, GameEventGroup targetGroup, int targetIndex)
     {
-        if (sourceGroup == null || targetGroup == null || targetGroup.events.Count < targetIndex)
+        if (sourceGroup == null || targetGroup == null || targetIndex < 0
+            || targetGroup.events.Count - (sourceGroup == targetGroup ? 1 : 0) < targetIndex)
         {
             Debug.Log("Error trying to relocate event");
+            return;
         }
 
         sourceGroup.events.Remove(theEvent);

@@ -56,7 +56,7 @@ public class MoveObjectHelper : MonoBehaviour {
 					targetPos = GE_MoveObject.CalcTargetPos(targetObj, offset, offsetType);
 
 					// Example: 1 second total and 0.25 left gives pct 0.75; pct never reaches 1
-					// inside the loop.
+					// inside the loop, so the object is put on the target after it.
 					float pct = (totalTime - timeLeft) / totalTime;
 					
 					transform.position = Vector3.Lerp(startPoint, targetPos, pct);
@@ -76,6 +76,7 @@ public class MoveObjectHelper : MonoBehaviour {
 					timeLeft = Mathf.Max(0.0f, timeLeft - Time.fixedDeltaTime);
 					yield return new WaitForFixedUpdate();
 				}
+				transform.position = GE_MoveObject.CalcTargetPos(targetObj, offset, offsetType);
 			}
 		
 			bMoving = false;
