@@ -129,7 +129,16 @@ public class GameRoundTests : IDisposable
 
 		Until(() => UnityEngine.Object.FindObjectsOfType(typeof(Powerup)).Cast<Powerup>().Any(p => p.transform.position.x > player.transform.position.x + 500f), 300);
 		Assert.Contains(GameObject.FindGameObjectsWithTag("buildings"), b => b.renderer.enabled && b.transform.position.x > player.transform.position.x);
+		// the patterns' odd rows too
+		float chunk = game.SpawnManager().mGridSize, cell = game.SpawnManager().GetGridSubdivSize();
+		Assert.Contains(GameObject.FindGameObjectsWithTag("buildings"), b => b.renderer.enabled && (int)Math.Round((b.transform.position.x % chunk + chunk) % chunk / cell) % 2 == 1);
 		Assert.True(game.SpawnManager().sunPivot.transform.eulerAngles.z > sunStart + 5f);
+
+		// with no powerup allowed yet, the round goes on without them
+		foreach (PowerupPrefabInfo info in game.SpawnManager().mPowerupPrefabs) { info.mMinStage = 99; }
+		x = player.transform.position.x;
+		EngineHost.RunFrames(120);
+		Assert.True(player.transform.position.x > x + 100f);
 	}
 
 	[Fact]
@@ -176,6 +185,7 @@ public class GameRoundTests : IDisposable
 	{
 		StartGame();
 		Play();
+		float speed = player.mDesiredVelocity.x;
 		// a cloud between the camera and the sun
 		Vector3 camera = Camera.main.transform.position;
 		Vector3 toSun = (game.SpawnManager().sunPivot.mSun.transform.position - camera).normalized;
@@ -193,6 +203,8 @@ public class GameRoundTests : IDisposable
 
 		UntilRestartAllowed();
 		Play();
+		// the first round's death sequence no longer slows the craft
+		Assert.True(player.mDesiredVelocity.x > speed * 0.9f);
 		game.SpawnManager().sunPivot.AddRotation(35f, 1f);
 		Until(() => game.mCurrentState == CurrentGameState.GS_GameOver, 900);
 		Assert.Equal(0f, player.CurrentLightLevel);

@@ -77,8 +77,15 @@ public class WebBackendTests : IDisposable
 	[Fact]
 	public void NewerVersionAsksToUpdateAndYesOpensTheDownloadPage()
 	{
-		StartGame("0.26");
-		Assert.True(RunUntil(() => Shows("Update!")));
+		// also where a comma is the decimal separator
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try
+		{
+			StartGame("0.26");
+			Assert.True(RunUntil(() => Shows("Update!")));
+		}
+		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 		Click("YES");
 		Assert.Contains(EngineHost.OpenedURLs, opened => opened.StartsWith("OpenURL http://www.game-studio.example/") && opened.EndsWith("/download/"));
 	}

@@ -294,9 +294,9 @@ public class GameState : MonoBehaviour
 		// The reply must parse as a float. For example, "0.26" is greater than 0.251 and flags an
 		// update. On an error or an unparsable reply the flag stays false, but the check is still
 		// marked finished.
-		if(www.error == null && float.TryParse(www.text, out result))
+		if(www.error == null && float.TryParse(www.text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result))
 		{
-			if( float.Parse(VersionString) < result)
+			if( float.Parse(VersionString, System.Globalization.CultureInfo.InvariantCulture) < result)
 			{
 				bNewVersionAvailable = true;
 			}

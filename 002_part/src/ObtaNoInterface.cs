@@ -28,6 +28,12 @@ public class ObtaNoInterface : MonoBehaviour
         BMConnection.getInstance().DeviceStateChange += OnDeviceStateChange;
     }
 
+    void OnDestroy()
+    {
+        BMControlScheme.Instance.OnDeviceLayoutCreated -= HandleBMControlSchemeInstanceOnDeviceLayoutCreated;
+        BMConnection.getInstance().DeviceStateChange -= OnDeviceStateChange;
+    }
+
     public void Init(Texture2D tiltUpButton, Texture2D tiltDownButton)
     {
         tiltOnImage = tiltUpButton;

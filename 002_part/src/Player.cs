@@ -458,6 +458,7 @@ public class Player : MonoBehaviour
 		// cancel any active transition coroutine
 		StopCoroutine("DoGameOverCameraSequence");
 		StopCoroutine("LerpCameraFOVInternal");
+		StopCoroutine("DoDeathSequence");
 		
 		transform.position = startPoint.position;
 		transform.rotation = startPoint.rotation;

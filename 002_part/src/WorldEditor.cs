@@ -385,7 +385,7 @@ public class WorldEditor : MonoBehaviour
 		RenderSettings.fog = true;
 		
 		WorldSpawnManager manager = GameState.Instance().SpawnManager();
-		manager.ToggleEditMode(true);
+		manager.ToggleEditMode(false);
 
 		// write out the world def
 		WorldSaveData worldData = new WorldSaveData();

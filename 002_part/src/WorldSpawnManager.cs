@@ -976,9 +976,14 @@ public class WorldSpawnManager : MonoBehaviour {
 		// pick a random powerup from our static list
 		int powerupIndex = UnityEngine.Random.Range(0, PowerupPrefabIndices.Length);
 		
-		// Cycles through the table until one passes; if none ever passes this loop never ends.
+		// Cycles through the table until one passes; when none passes, no powerup is made.
+		int tries = 0;
 		while(!ValidatePrefabSpawnChoice(mPowerupPrefabs[PowerupPrefabIndices[powerupIndex]], stageNum)) {
 			powerupIndex = (powerupIndex + 1) % PowerupPrefabIndices.Length;
+			if(++tries == PowerupPrefabIndices.Length) {
+				prefabIndex = -1;
+				return null;
+			}
 		}
 		
 		prefabIndex = powerupIndex;
@@ -1180,6 +1185,7 @@ public class WorldSpawnManager : MonoBehaviour {
 				yield return new WaitForEndOfFrame();
 			
 			SpawnRow(gridX, gridY, i, stage, chunkIndex);
+			SpawnRow(gridX, gridY, i + 1, stage, chunkIndex);
 		}
 	}
 	
