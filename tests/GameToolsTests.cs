@@ -176,13 +176,16 @@ public class GameToolsTests : IDisposable
 		EngineHost.RunFrames(60);
 		Assert.Equal(new Vector3(4f, 10f, 0f), crate.transform.position);
 
+		// the second drop falls as the first did
 		events.ExecuteEvent(group.groupName, "Drop");
+		EngineHost.RunFrames(2);
+		float firstFall = 10f - crate.transform.position.y;
 		EngineHost.RunFrames(120);
 		Assert.True(crate.transform.position.y <= 0f);
 		crate.transform.position = new Vector3(4f, 10f, 0f);
 		events.ExecuteEvent(group.groupName, "Drop");
 		EngineHost.RunFrames(2);
-		Assert.True(crate.transform.position.y > 9.9f);
+		Assert.Equal(firstFall, 10f - crate.transform.position.y, 3);
 	}
 
 	static void Click(string text)

@@ -183,14 +183,14 @@ public class PhoneControlTests : IDisposable
 			game.Until(() => GameState.Instance().mCurrentState == CurrentGameState.GS_Playing);
 		}
 		EngineHost.PressKey(KeyCode.D);
-		game.Until(() => EngineHost.LastGUI.Contains("[PLAY AGAIN]"));
+		game.Until(() => EngineHost.LastGUI.Contains("[PLAY AGAIN]") || EngineHost.LastGUI.Contains("[Got it!]"));
 		Assert.True(GameState.Instance().ShouldShowEmailSubscriptionPopup());
 
-		// a tip may be laid over the death screen first
+		// a tip may come first: the death screen's stats follow once it is closed
 		if (EngineHost.LastGUI.Contains("[Got it!]"))
 		{
 			EngineHost.Click("Got it!");
-			EngineHost.RunFrames(10);
+			game.Until(() => EngineHost.LastGUI.Contains("[PLAY AGAIN]"));
 		}
 		EngineHost.Click("PLAY AGAIN");
 		game.Until(() => GameState.Instance().mCurrentState == CurrentGameState.GS_Playing);

@@ -15,6 +15,7 @@ public class Fade : MonoBehaviour
 
 	private void Start()
 	{
+		lastRealtimeSinceStartup = Time.realtimeSinceStartup;
 	}
 
 	private void Update()

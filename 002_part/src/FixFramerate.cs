@@ -16,8 +16,8 @@ public class FixFramerate : MonoBehaviour
 	{
 		if(Input.GetKeyDown(key))
 		{
-			// 0 means unlimited here, so each press toggles between 30 fps and uncapped.
-			if(Application.targetFrameRate == 0)
+			// 0 or less means unlimited here, so each press toggles between 30 fps and uncapped.
+			if(Application.targetFrameRate <= 0)
 			{
 				Application.targetFrameRate = targetRate;
 			}

@@ -42,8 +42,14 @@ public class GameEventsLoadSave
 					Debug.LogError("Error: Couldn't open file for create: " + filename);
 					return;
 				}
-				bf.Serialize(theFile, data);
-				theFile.Close();
+				try
+				{
+					bf.Serialize(theFile, data);
+				}
+				finally
+				{
+					theFile.Close();
+				}
 			}
 		}
 	}
@@ -55,8 +61,14 @@ public class GameEventsLoadSave
 		System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(GameEventsSaveData), GameEventsCollection.allEventTypes);
 		
 		System.IO.FileStream stream = new System.IO.FileStream(path, System.IO.FileMode.Create);
-		serializer.Serialize(stream, data);
-		stream.Close();
+		try
+		{
+			serializer.Serialize(stream, data);
+		}
+		finally
+		{
+			stream.Close();
+		}
 	}
 
 	
@@ -88,14 +100,20 @@ public class GameEventsLoadSave
 		if(theFile != null)
 		{
 			GameEventsSaveData gameData;
-			if(loadXML){
-				gameData = LoadXML(theFile);
-			} else {
-				BinaryFormatter bf= new BinaryFormatter();
-				bf.Binder = new VersionDeserializationBinder(); 
-				gameData = (GameEventsSaveData)bf.Deserialize(theFile);			
+			try
+			{
+				if(loadXML){
+					gameData = LoadXML(theFile);
+				} else {
+					BinaryFormatter bf= new BinaryFormatter();
+					bf.Binder = new VersionDeserializationBinder(); 
+					gameData = (GameEventsSaveData)bf.Deserialize(theFile);			
+				}
 			}
-			theFile.Close();
+			finally
+			{
+				theFile.Close();
+			}
 			return gameData;
 		}
 		

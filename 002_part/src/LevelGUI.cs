@@ -109,7 +109,7 @@ public class LevelGUI : MonoBehaviour {
 		AudioSource.PlayClipAtPoint(dieSound, Vector3.zero, 0.2f);
 
 		// Waits until the die sound ends less the fade time, so the fade finishes with the sound.
-		yield return new WaitForSeconds(dieSound.samples/dieSound.frequency + 0.01f - Game.fade.fadeTime);
+		yield return new WaitForSeconds((float)dieSound.samples/dieSound.frequency + 0.01f - Game.fade.fadeTime);
 		// Scene 2 is the end screen, shown when lives run out.
 		if (Game.lives == 0 && Config.Get<int>(Config.Property.InitialLifeCount) > 0)
 			Game.instance.LoadLevel(2);

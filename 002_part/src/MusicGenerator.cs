@@ -165,6 +165,7 @@ public class MusicGenerator : MonoBehaviour
         FadeMusic( 0.0f, 0.5f, 2 );
         yield return new WaitForSeconds( 0.5f );
         source.clip = mSundownMusic;
+        source.loop = true;
         source.Play();
         FadeMusic( 1.0f, 0.5f );        
     }
@@ -297,12 +298,12 @@ public class MusicGenerator : MonoBehaviour
                 // Example: grid 100, 3 chunks left, 40 into the current chunk gives 2*100 + 60 =
                 // 260.
                 float distToStageStart = ( ChunksToStageStart - 1 ) * gridSize + ( gridSize - distIntoChunk );
-                // Zero velocity gives infinity and waits; negative velocity gives a negative time,
-                // which is below trackLength and triggers at once.
+                // Zero velocity gives infinity and waits; a negative time (moving away, or the start
+                // passed) waits too.
                 float timeToStageStart = distToStageStart / velocity;
                 // Starts the cue once the remaining run time fits inside the clip, so it ends
                 // about when the stage begins.
-                if( timeToStageStart < trackLength )
+                if( timeToStageStart >= 0 && timeToStageStart < trackLength )
                 {                    
 				    source.clip = PreRoundTrack;
                     MusicVolumeTarget1 = 1.0f;
@@ -452,12 +453,13 @@ public class MusicGenerator : MonoBehaviour
     }
 
     /// <summary>
-    /// The source parameter shadows the field, so this sets the volume of the source passed in.
+    /// The source parameter shadows the field, so this sets the volume of the source passed in,
+    /// and the shot plays at that volume.
     /// </summary>
     public void PlayOneShotFX( AudioClip clip, AudioSource source, float volume = 1.0f )
     {
         source.volume = volume;
-        source.PlayOneShot( clip, volume );
+        source.PlayOneShot( clip );
     }
 
 }

@@ -356,7 +356,7 @@ public class RaceTheSunHUD : MonoBehaviour,
     }else if(mGameState.mCurrentState == CurrentGameState.GS_GameOver)
     {
       id = ID_DeathMenu_Play;
-    }else if(mGameState.mCurrentState == CurrentGameState.GS_LaunchScreen)
+    }else if(mGameState && mGameState.mCurrentState == CurrentGameState.GS_LaunchScreen)
     {
       id = ID_LaunchScreenPlayModePrefix+0;
     }else if(bPaused)
@@ -749,7 +749,7 @@ public class RaceTheSunHUD : MonoBehaviour,
 
     DoHighlight(new Vector2(0.1f, 0.9f), 0.5f, true, "Complete objectives to level up.\nNew levels unlock new pickups, special abilities, and other awesome features!");
 
-    while(showedObjectivesHint)
+    while(showingHighlight)
     {
       yield return new WaitForEndOfFrame();
     }
@@ -913,7 +913,7 @@ public class RaceTheSunHUD : MonoBehaviour,
     }else if(showingHighlight)
     {
       masterWindowLayer = WINDOW_ID_HIGHTLIGHTOVERLAY;
-    }else if(mGameState.mCurrentState == CurrentGameState.GS_LaunchScreen)
+    }else if(mGameState && mGameState.mCurrentState == CurrentGameState.GS_LaunchScreen)
     {
       masterWindowLayer = WINDOW_ID_LAUNCHSCREEN;
     }else

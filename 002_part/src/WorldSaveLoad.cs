@@ -19,8 +19,14 @@ public class WorldSaveLoad
         BinaryFormatter bf = new BinaryFormatter();
         // Uses the same binder as Load so both directions resolve types the same way.
         bf.Binder = new VersionDeserializationBinder();
-        bf.Serialize(file, data);           
-        file.Close();
+        try
+        {
+            bf.Serialize(file, data);           
+        }
+        finally
+        {
+            file.Close();
+        }
     }
 
     public static WorldSaveData Load(string filename)

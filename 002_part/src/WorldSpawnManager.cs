@@ -1322,6 +1322,7 @@ public class WorldSpawnManager : MonoBehaviour {
 			// while blending.
 			cloud.renderer.material = mCloudMaterial;
 		}
+		Destroy(mat);
 	}
 	
 	byte[] GetChunkSpawnFootprint(int chunkIndex) {
