@@ -356,7 +356,7 @@ public class RaceTheSunHUD : MonoBehaviour,
     }else if(mGameState.mCurrentState == CurrentGameState.GS_GameOver)
     {
       id = ID_DeathMenu_Play;
-    }else if(mGameState && mGameState.mCurrentState == CurrentGameState.GS_LaunchScreen)
+    }else if(mGameState.mCurrentState == CurrentGameState.GS_LaunchScreen)
     {
       id = ID_LaunchScreenPlayModePrefix+0;
     }else if(bPaused)
